@@ -1,0 +1,7 @@
+namespace Flipper.GameObjects
+{
+	/// <summary>
+	/// Mushroom either idles or counts down.
+	/// </summary>
+	enum MushroomState { Idle, Countdown }
+}
