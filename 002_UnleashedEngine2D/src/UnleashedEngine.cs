@@ -489,9 +489,9 @@ namespace UnleashedEngine2D
             //Create Resource groups
             mEngineResources = new ResourceGroup(engineRequest, OnEngineResourcesLoaded, mSignalEvent);
             String idGroup = mResourceManager.AddGroupToRoot(1, mEngineResources);
-            mResourceManager.LoadRequest(idGroup);
-            // Blocks the calling thread until the resource group sets the event; if loading never
-            // signals, startup hangs here.
+            // Loaded on this (the UI) thread: MonoGame creates textures on the UI thread only, so
+            // a worker load would wait for this thread while it waits below.
+            mEngineResources.LoadGroup(idGroup);
             mSignalEvent.WaitOne(); //We wait here for the group to finish to continue
             GetLogger().LogInfo("LoadCommonResources Event passed");
         }

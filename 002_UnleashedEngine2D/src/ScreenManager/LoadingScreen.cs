@@ -16,8 +16,9 @@ namespace UnleashedEngine2D.ScreenManager
         private GameTime loadStartTime;
 
         /// <summary>
-        /// Only a slow load creates the animation thread and its exit signal. Otherwise both stay
-        /// null and the null checks in Update skip them.
+        /// No animation thread is created: MonoGame draws on the UI thread only, so a slow load
+        /// keeps the "Loading" frame drawn just before it on screen. The thread and its exit
+        /// signal stay null and the null checks in Update skip them.
         /// </summary>
         protected LoadingScreen(UeScreenManager screenManager, bool loadingIsSlow,
                                             UeGameScreen[] screensToLoad)
@@ -27,12 +28,6 @@ namespace UnleashedEngine2D.ScreenManager
 
             IsSerializable = false;
             TransitionOnTime = TimeSpan.FromSeconds(0.5);
-
-            if (loadingIsSlow)
-            {
-                backgroundThread = new Thread(BackgroundWorkerThread);
-                backgroundThreadExit = new ManualResetEvent(false);
-            }
         }
 
         public static void Load(UeScreenManager screenManager, bool loadingIsSlow,

@@ -3,7 +3,6 @@ namespace UnleashedEngine2D.GameScene.MultiplePlaneSystem
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using UnleashedEngine2D.Cameras;
-    using UnleashedEngine2D.Events;
 
     /// <summary>
     /// Holds its own plane of layers, draws it, then stretches the given render targets into

@@ -1,6 +1,5 @@
 using System;
 using UnleashedEngine2D.GameScene.SceneNodes;
-using UnleashedEngine2D.GameScene.SceneNodes.UeDrawableNodes.UeMeshSceneNodes;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D.Cameras;
