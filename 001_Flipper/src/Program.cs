@@ -22,11 +22,11 @@ namespace Flipper
     public static class Program
     {
 		/// <summary>
-		/// Relative path with backslash separators. The prefix replacement in
+		/// Relative path with the system's separators. The prefix replacement in
 		/// GetBaseResourcesRequestList only works while paths returned by the directory scan start
 		/// with exactly this string.
 		/// </summary>
-		public const string DecorDir = "Content\\Sprites\\Decor";
+		public static readonly string DecorDir = Path.Combine("Content", "Sprites", "Decor");
 
         /// <summary>
         /// Set only by CalculateRenderResolution. It holds the 16:9 area derived from the saved

@@ -88,6 +88,7 @@ namespace Flipper.LevelLoading
 
             // Cleanup
             Key.KeyDoorMap.Clear();
+            Lever.LeverWallMap.Clear();
 
             // Add every object on the level in the corresponding layer
             int currentLayer = 0;
@@ -160,8 +161,8 @@ namespace Flipper.LevelLoading
                 }
             }
 
-            // Unlike KeyDoorMap, LeverWallMap is not cleared first, so entries from an earlier
-            // load keep their walls and receive new ones for reused ids.
+            // Like KeyDoorMap, LeverWallMap was cleared before this load, so only this level's
+            // levers receive walls.
             foreach (KeyValuePair<int, List<SwitchableWall>> pair in Lever.LeverWallMap)
             {
                 if (switchableWalls.ContainsKey(pair.Key))

@@ -27,7 +27,7 @@ namespace Flipper.LevelLoading
         /// </summary>
         private List<LevelData> LoadLevelSettingsFile()
         {
-            XDocument doc = XDocument.Load("Content\\Levels\\LevelSettings.xml", LoadOptions.None);
+            XDocument doc = XDocument.Load(System.IO.Path.Combine("Content", "Levels", "LevelSettings.xml"), LoadOptions.None);
             List<LevelData> levelsCollection = new List<LevelData>();
 
             foreach (var level in doc.Element("Game").Elements("Levels").Elements())
@@ -90,6 +90,7 @@ namespace Flipper.LevelLoading
                     levelInfo.StoryIntro = -1;
                 }
 
+                levelInfo.Index = levelsCollection.Count;
                 levelsCollection.Add(levelInfo);
             }
 

@@ -72,7 +72,7 @@ namespace Flipper.Screens
         {
             // Scales the menu from a 1920-wide design to the virtual resolution. For example, a
             // width of 1280 gives a ratio of 0.667 on both axes.
-            MenuRatio = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920);
+            MenuRatio = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920f);
 
             // With a gamepad on player one, the background shows the controller layout and no
             // keyboard options are drawn.

@@ -135,7 +135,7 @@ namespace Flipper.Screens
 		{
             // Layout coordinates below are given for a 1920 wide virtual screen and scaled by this
             // ratio. At 1280 wide the ratio is about 0.667, so x 960 maps to 640.
-            MenuRatio = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920);
+            MenuRatio = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920f);
 
             mFont = UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteFont>("MenuFont");
 

@@ -90,7 +90,7 @@ namespace Flipper.Screens
             mBackgroundTexture = UnleashedEngine.Instance.GetDebugContentManager().Load<Texture2D>("Sprites/GUI/Menu/Main_Menu/menu_BG");
             // Sets the shared menu scale that every entry and screen drawn afterwards uses, so it
             // must be set before entries are laid out.
-            MenuScreen.MenuRatio = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920);
+            MenuScreen.MenuRatio = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920f);
             base.LoadContent();
         }
 

@@ -51,7 +51,7 @@ namespace UnleashedEngine2D.ScreenManager
             base.AdjustPosition();
             // Layout offsets are authored for a 1920-wide screen; at a 1280-wide virtual
             // resolution every offset is scaled by 0.667.
-            var scaleMetric = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920);            
+            var scaleMetric = new Vector2(UnleashedEngine.Instance.GetVirtualResolution().X / 1920f);            
             this.mSelectedOptionPosition = Vector2.Add(Position, new Vector2(685, 43) * scaleMetric);
             this.mArrowsPosition = Vector2.Add(Position, new Vector2(485, 15) * scaleMetric);
             // The inner bar is drawn with a top-left origin while the outer box is drawn centred,
