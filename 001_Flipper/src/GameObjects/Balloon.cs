@@ -50,7 +50,7 @@ namespace Flipper.GameObjects
                         50,
                         0f,
                         Vector2.Zero,
-                        ActorType.ActorTypeKinematic)
+                        ActorType.Kinematic)
         {
             Actor.CollisionEnabled = true;
 
@@ -180,7 +180,7 @@ namespace Flipper.GameObjects
             // Only the first contact of a touch launches the player; Pushing blocks further
             // launches until Update sees the actor no longer colliding.
             if (mState == BaloonState.Idle &&
-                args.CollisionEventType == UeCollisionEventType.CollisionEventTypeBegin)
+                args.CollisionEventType == UeCollisionEventType.Colliding)
             {
                 if (args.ContactNormal != null && other != null && other is PlatformerCatChar)
                 {

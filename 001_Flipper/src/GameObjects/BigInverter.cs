@@ -501,7 +501,7 @@ namespace Flipper.GameObjects
             var actor = CollidableGameObject.GetActorObject(args.HitTarget.Actor);
             // Reacts only on trigger enter, so one crossing causes a single inversion.
             if (!mAlreadyActivated && 
-                args.CollisionEventType == UeCollisionEventType.TRIGGER_ENTER && 
+                args.CollisionEventType == UeCollisionEventType.Colliding && 
                 actor is Flipper.GameObjects.Characters.ControllableChar)
             {
                 foreach (var inverter in mBigInverter.Elements)

@@ -33,8 +33,8 @@ namespace Flipper.GameObjects
             : base(position, "Butterfly" + Util.RandomBetween(1, 3), true)
         {
             // The default area is 200x200, centered on the placement point.
-            mStartMarker = new WaypointMarker(this, new Vector2(position.X - 100, position.Y - 100), "waypointMarker");
-            mEndMarker = new WaypointMarker(this, new Vector2(position.X + 100, position.Y + 100), "waypointMarker");
+            mStartMarker = new WaypointMarker(this, new Vector2(position.X - 100, position.Y - 100), "waypointMarker", false);
+            mEndMarker = new WaypointMarker(this, new Vector2(position.X + 100, position.Y + 100), "waypointMarker", false);
 
             RecalculateDirection();
         }
@@ -45,8 +45,8 @@ namespace Flipper.GameObjects
         private Butterfly(Vector2 position, Vector2 startMarkerPosition, Vector2 endMarkerPosition)
             : base(position, "Butterfly" + Util.RandomBetween(1, 3), true)
         {
-            mStartMarker = new WaypointMarker(this, startMarkerPosition, "waypointMarker");
-            mEndMarker = new WaypointMarker(this, endMarkerPosition, "waypointMarker");
+            mStartMarker = new WaypointMarker(this, startMarkerPosition, "waypointMarker", false);
+            mEndMarker = new WaypointMarker(this, endMarkerPosition, "waypointMarker", false);
 
             RecalculateDirection();
         }

@@ -327,7 +327,7 @@ namespace Flipper.GameObjects
         private bool mUseGravity;
 
         public DirectionFieldElement(Vector2 position, SpriteSheet resourceName, Vector2 speedMultiplier)
-            : base(position, resourceName, true, ActorType.Sensor)
+            : base(position, resourceName, true, null, null, 0, Vector2.Zero, ActorType.Static)
         {
             Actor.OnCollision += OnCollision;
             Actor.CollisionEnabled = false;
@@ -336,7 +336,7 @@ namespace Flipper.GameObjects
         }
 
         public DirectionFieldElement(Vector2 position, SpriteSheet resourceName, bool gravityUp)
-            : base(position, resourceName, true, ActorType.Sensor)
+            : base(position, resourceName, true, null, null, 0, Vector2.Zero, ActorType.Static)
         {
             Actor.OnCollision += OnCollision;
             Actor.CollisionEnabled = false;
@@ -350,7 +350,7 @@ namespace Flipper.GameObjects
             var otherActor = GetActorObject(args.HitTarget.Actor);
             var controlable = otherActor as ControllableChar;
             // Only the start of a contact with a controllable character triggers the zone.
-            if (controlable != null && args.CollisionEventType == UeCollisionEventType.ColisionCircleStarted)
+            if (controlable != null && args.CollisionEventType == UeCollisionEventType.Colliding)
             {
                 if (mUseGravity) {
                     // Gravity is inverted only if it currently points away from the requested

@@ -42,7 +42,7 @@ namespace Flipper.GameObjects
 
         public Door(Vector2 position)
             : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>("Door"),
-                    0, Vector2.Zero, PhsicsWrapper.ActorType.Static)
+                    0, Vector2.Zero, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType.Static)
         {
             Actor.OnCollision += OnCollision;
             // Goes through the setter so the door is registered under key 0.
@@ -51,7 +51,7 @@ namespace Flipper.GameObjects
 
         public Door(Vector2 position, int keyId)
             : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>("Door"),
-                    0, Vector2.Zero, PhsicsWrapper.ActorType.Static)
+                    0, Vector2.Zero, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType.Static)
         {
             Actor.OnCollision += OnCollision;
             // Assigns the field directly, skipping the setter, so this door is not added to
@@ -59,7 +59,7 @@ namespace Flipper.GameObjects
             mKeyId = keyId;
         }
 
-        private void OnCollision(object o, PhsicsWrapper.UeCollisionEventArgs args)
+        private void OnCollision(object o, UnleashedEngine2D.Physics.PhsicsWrapper.UeCollisionEventArgs args)
         {
             //Door is collideable.
         }

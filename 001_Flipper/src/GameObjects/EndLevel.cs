@@ -22,7 +22,7 @@ namespace Flipper.GameObjects
 
 		public EndLevel(Vector2 position, float scale) : base(position,
 			UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("endLevel"), true, (int) (62*scale),
-			(int) (256*scale), 0f, Vector2.Zero, ActorType.UE_STATICACTOR)
+			(int) (256*scale), 0f, Vector2.Zero, ActorType.Static)
 		{
 			Actor.CollisionEnabled = false;
 			Actor.OnCollision += OnCollision;
@@ -33,7 +33,7 @@ namespace Flipper.GameObjects
 		{
 			// All conditions must hold; the PlayerChar null check comes before its Actor is read,
 			// so the order matters.
-			if (!GameManager.Instance.InEditor && (args.CollisionEventType == UeCollisionEventType.UE_COL_ENTERED) &&
+			if (!GameManager.Instance.InEditor && (args.CollisionEventType == UeCollisionEventType.Colliding) &&
 			    GameManager.Instance.PlayerChar != null &&
 			    (args.HitTarget.Actor == GameManager.Instance.PlayerChar.Actor) && !mActivated)
 			{

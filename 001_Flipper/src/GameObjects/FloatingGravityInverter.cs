@@ -14,7 +14,7 @@ namespace Flipper.GameObjects
 	    private bool mAlreadyActivated;
 
 	    public FloatingGravityInverter(Vector2 position, float scale)
-            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("FloatingGravityInverter"), true, 45, 45, 0, Vector2.Zero, ActorType.Trigger)
+            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("FloatingGravityInverter"), true, 45, 45, 0, Vector2.Zero, ActorType.Static)
 	    {
             // Collision starts off here, so something else must enable it before the pickup can
             // trigger.
@@ -27,7 +27,7 @@ namespace Flipper.GameObjects
         {
             // Fires once per activation, only outside the editor, on the start of a contact with
             // the player's own actor.
-            if (!mAlreadyActivated && !GameManager.Instance.InEditor && args.CollisionEventType == UeCollisionEventType.OnCollisionBegin && args.HitTarget.Actor == GameManager.Instance.PlayerChar.Actor)
+            if (!mAlreadyActivated && !GameManager.Instance.InEditor && args.CollisionEventType == UeCollisionEventType.Colliding && args.HitTarget.Actor == GameManager.Instance.PlayerChar.Actor)
 	        {
                 if (GameManager.Instance.PlayerChar is PlatformerCatChar)
                 {

@@ -86,7 +86,7 @@ namespace Flipper.GameObjects
 		32,
 		0,
 		Vector2.Zero,
-		ActorType.UE_STATICACTOR)
+		ActorType.Static)
 		{
 			Actor.CollisionEnabled = false;
 			Actor.OnCollision += OnCollision;
@@ -137,7 +137,7 @@ namespace Flipper.GameObjects
 		{
 			switch (args.CollisionEventType)
 			{
-				case UeCollisionEventType.UE_COL_ENTERED:
+				case UeCollisionEventType.Colliding:
 					// Only one bend plays at a time; further enter events are ignored while
 					// mBending is set.
 					if (!mBending)

@@ -423,7 +423,7 @@ namespace Flipper.GameObjects
             CollidableGameObject actorObject = CollidableGameObject.GetActorObject(args.HitTarget.Actor);
             if (!mAlreadyActivated)
             {
-                if (args.CollisionEventType == UeCollisionEventType.CollisionDetection && actorObject is ControllableChar)
+                if (args.CollisionEventType == UeCollisionEventType.Colliding && actorObject is ControllableChar)
                 {
                     var player = GameManager.Instance.PlayerChar;
                     if (player is PlatformerCatChar)

@@ -83,7 +83,7 @@ namespace Flipper.GameObjects
             vertices.Add(new Vector2(w, h));
             vertices.Add(new Vector2(-w, 0));
             vertices.Add(new Vector2(w, -h));
-            mSpike = new CollidableGameObject(position, spikeTex, vertices, 0, ActorType.Other, true);
+            mSpike = new CollidableGameObject(position, spikeTex, vertices, 0, ActorType.Kinematic, true);
             mSpike.Actor.IgnoreGravity = true;
             mSpike.Actor.FixedRotation = true;
             mSpike.Actor.Enabled = true;
@@ -135,9 +135,9 @@ namespace Flipper.GameObjects
         /// <param name="args">The collision event</param>
         private void OnCollision(object o, UeCollisionEventArgs args)
         {
-            // Only the CollisionResponse event kills, and only when the actor hit is the player's
+            // Only the Colliding event kills, and only when the actor hit is the player's
             // and the player is still alive, so the player does not die twice.
-            if (args.CollisionEventType == UeCollisionEventType.CollisionResponse
+            if (args.CollisionEventType == UeCollisionEventType.Colliding
                 && GameManager.Instance.PlayerChar != null
                 && GameManager.Instance.PlayerChar.Actor == args.HitTarget.Actor
                  && GameManager.Instance.PlayerChar.IsAlive)

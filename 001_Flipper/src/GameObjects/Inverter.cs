@@ -24,7 +24,7 @@ namespace Flipper.GameObjects
 
         public Inverter(Vector2 position)
             : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("inverter"),
-                  true, 90, 18, 0, new Vector2(0, 55), PhsicsWrapper.ActorType.Static)
+                  true, 90, 18, 0, new Vector2(0, 55), UnleashedEngine2D.Physics.PhsicsWrapper.ActorType.Static)
         {
             // The actor does not block movement; OnCollision still fires for the trigger.
             Actor.CollisionEnabled = false;
@@ -50,12 +50,12 @@ namespace Flipper.GameObjects
             SwitchAnimation(DefaultAnimation);
         }
 
-        private void OnCollision(object o, PhsicsWrapper.UeCollisionEventArgs args)
+        private void OnCollision(object o, UnleashedEngine2D.Physics.PhsicsWrapper.UeCollisionEventArgs args)
         {
             CollidableGameObject hitTarget = GetActorObject(args.HitTarget.Actor);
             // Only the start of a contact with a controllable character counts, and only while not
             // armed-off, so staying inside does not flip back and forth.
-            if (!mAlreadyActivated && args.CollisionEventType == PhsicsWrapper.UeCollisionEventType.Starting && hitTarget is ControllableChar)
+            if (!mAlreadyActivated && args.CollisionEventType == UnleashedEngine2D.Physics.PhsicsWrapper.UeCollisionEventType.Colliding && hitTarget is ControllableChar)
             {
                 SwitchAnimation(ActiveAnimation);
                 

@@ -53,7 +53,7 @@ namespace Flipper.GameObjects
 		100,
 		0,
 		Vector2.Zero,
-		ActorType.UE_STATICACTOR)
+		ActorType.Static)
 		{
 			Actor.CollisionEnabled = false;
 			Actor.OnCollision += OnCollision;
@@ -79,7 +79,7 @@ namespace Flipper.GameObjects
 		100,
 		0,
 		Vector2.Zero,
-		ActorType.UE_STATICACTOR)
+		ActorType.Static)
 		{
 			Actor.CollisionEnabled = false;
 			Actor.OnCollision += OnCollision;
@@ -97,7 +97,7 @@ namespace Flipper.GameObjects
 		private void OnCollision(object o, UeCollisionEventArgs args)
 		{
 			// Any colliding actor picks the key up, not only the player.
-			if (args.CollisionEventType == UeCollisionEventType.UE_COL_ENTERED && !mPickedUp)
+			if (args.CollisionEventType == UeCollisionEventType.Colliding && !mPickedUp)
 			{
 				if (KeyDoorMap.ContainsKey(KeyId))
 				{

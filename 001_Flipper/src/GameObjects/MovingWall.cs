@@ -87,7 +87,7 @@ namespace Flipper.GameObjects
         /// <param name="resourceBaseName">Texture resource name</param>
         /// <param name="index">Index in the moving wall textures</param>
         public MovingWall(Vector2 position, string resourceBaseName, int index)
-            : base(position, resourceBaseName, MovingWallTex[index].Width - 4, MovingWallTex[index].Height - 4, 0f, Physics.PhsicsWrapper.ActorType.Dynamic)
+            : base(position, resourceBaseName, MovingWallTex[index].Width - 4, MovingWallTex[index].Height - 4, 0f, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType.Dynamic)
         {            
             // When ignoring gravity it wont accelerate down
             Actor.IgnoreGravity = true;
@@ -107,7 +107,7 @@ namespace Flipper.GameObjects
         /// constructor.
         /// </summary>
         private MovingWall(Vector2 position, string textureResourceName, Vector2? startMarkerPosition, Vector2? endMarkerPosition, int index) :
-            base(position, textureResourceName, MovingWallTex[index].Width - 4, MovingWallTex[index].Height - 4, 0f, Physics.PhsicsWrapper.ActorType.Dynamic)
+            base(position, textureResourceName, MovingWallTex[index].Width - 4, MovingWallTex[index].Height - 4, 0f, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType.Dynamic)
         {            
             Actor.IgnoreGravity = true;
             Actor.FixedRotation = true;

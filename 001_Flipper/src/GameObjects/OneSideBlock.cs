@@ -23,7 +23,7 @@ namespace Flipper.GameObjects
         bool mNewCollision = true;
 
         public OneSideBlock(Vector2 position, string textureResourceName)
-            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureResourceName), 32, 32, 0f, Vector2.Zero, ActorType.Immobile)
+            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureResourceName), 32, 32, 0f, Vector2.Zero, ActorType.Static)
         {
             // Collision starts disabled, so the block can be passed until a contact decides
             // otherwise.
@@ -45,11 +45,11 @@ namespace Flipper.GameObjects
             if (hitObj is PlatformerCatChar)
             {
                 Vector2 playerPosToExit = hitObj.Position - Position;
-                if (args.CollisionEventType == UeCollisionEventType.Started)
+                if (args.CollisionEventType == UeCollisionEventType.AboutToCollide)
                 {
                     mNewCollision = true;
                 }
-                else if (args.CollisionEventType == UeCollisionEventType.Ongoing && playerPosToExit.Length() > 32)
+                else if (args.CollisionEventType == UeCollisionEventType.Colliding && playerPosToExit.Length() > 32)
                 {
                     mNewCollision = true;
                 }

@@ -60,7 +60,7 @@ namespace Flipper.GameObjects
         {
             var gameObject = GetActorObject(args.HitTarget.Actor);
 
-            if (gameObject != null && gameObject is Wall && args.CollisionEventType == UeCollisionEventType.Touch)
+            if (gameObject != null && gameObject is Wall && args.CollisionEventType == UeCollisionEventType.Colliding)
             {
                 var wall = gameObject as Wall;
                 // Scales the wall direction so its X component becomes 1 and the push speed

@@ -58,7 +58,7 @@ namespace Flipper.GameObjects
 
         private void OnCollision(object o, UeCollisionEventArgs args)
         {
-            if (args.CollisionEventType == UeCollisionEventType.CollisionDetection)
+            if (args.CollisionEventType == UeCollisionEventType.Colliding)
             {
                 if (GameManager.Instance.PlayerChar != null && GameManager.Instance.PlayerChar.Actor == args.HitTarget.Actor && GameManager.Instance.PlayerChar.IsAlive)
                 {

@@ -104,7 +104,7 @@ namespace Flipper.GameObjects
         void OnCollision(object o, UeCollisionEventArgs args) {
             //Check that it's the player die
             if (!GameManager.Instance.InEditor &&
-                (args.CollisionEventType == UeCollisionEventType.Collision) &&
+                (args.CollisionEventType == UeCollisionEventType.Colliding) &&
                 (GameManager.Instance.PlayerChar != null) &&
                 (GameManager.Instance.PlayerChar.Actor == args.HitTarget.Actor) &&
                 GameManager.Instance.PlayerChar.IsAlive) {

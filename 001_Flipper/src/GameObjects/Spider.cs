@@ -87,7 +87,7 @@ namespace Flipper.GameObjects
             : base(position,
                 UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureResourceName),
                 2,
-                PhsicsWrapper.ActorType.MAX
+                ActorType.Kinematic
                 )
         {
             // Constructor custom pentru ca se utilizeaza mai multe animatii ca sa imite un singur obiect
@@ -125,7 +125,7 @@ namespace Flipper.GameObjects
                 50,
                 1,
                 Vector2.Zero,
-                PhsicsWrapper.ActorType.MAX);
+                ActorType.Kinematic);
             // Only the end collider kills the player, because the rope actor has collisions turned
             // off.
             mSpider.Actor.OnCollision += OnCollision;
@@ -138,7 +138,7 @@ namespace Flipper.GameObjects
         {
             // The IsAlive check stops Die being called again on every contact after the player has
             // died.
-            if(args.CollisionEventType == UeCollisionEventType.COLLIDED
+            if(args.CollisionEventType == UeCollisionEventType.Colliding
                 && GameManager.Instance.PlayerChar != null
                 && GameManager.Instance.PlayerChar.Actor == args.HitTarget.Actor
                 && GameManager.Instance.PlayerChar.IsAlive)

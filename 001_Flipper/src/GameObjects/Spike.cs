@@ -27,7 +27,7 @@ namespace Flipper.GameObjects
         /// drawn and the collider shape can come from different variants.
         /// </summary>
         public Spike(Vector2 position, string textureResourceName)
-            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureResourceName + Randomizer.Next(1, 5)), GenerateVertexList(textureResourceName + Randomizer.Next(1, 5)), 0f, ActorType.Immobile, true)
+            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureResourceName + Randomizer.Next(1, 5)), GenerateVertexList(textureResourceName + Randomizer.Next(1, 5)), 0f, ActorType.Static, true)
         {
             mTextureResourceName = textureResourceName;
             base.Actor.OnCollision += OnCollision;
@@ -61,9 +61,9 @@ namespace Flipper.GameObjects
 
         private void OnCollision(object o, UeCollisionEventArgs args)
         {
-            // Only Ongoing contacts kill, so a contact that only ever reports Started or Ended
-            // does not trigger game over.
-            if (args.CollisionEventType != UeCollisionEventType.Ongoing)
+            // Only Colliding contacts kill, so a contact that only ever reports AboutToCollide or
+            // CollisionEnd does not trigger game over.
+            if (args.CollisionEventType != UeCollisionEventType.Colliding)
             {
                 return;
             }

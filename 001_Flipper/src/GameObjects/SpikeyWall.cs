@@ -87,7 +87,7 @@ namespace Flipper.GameObjects
 			spikeVertices.Add(new Vector2(widthF, heightF));
 
 			// Create spike
-			this.spike = new CollidableGameObject(position, spikeRes, spikeVertices, 0f, ActorType.Obstacle, true);
+			this.spike = new CollidableGameObject(position, spikeRes, spikeVertices, 0f, ActorType.Static, true);
 
 			spikeVertices.Clear();
 
@@ -128,7 +128,7 @@ namespace Flipper.GameObjects
 			// at this point it is safe to use args.HitTarget etc.
 			switch (args.CollisionEventType)
 			{
-				case UeCollisionEventType.BoundingBoxIntersect:
+				case UeCollisionEventType.AboutToCollide:
 					// Only a hit on the player's actor ends the game. Contacts with anything else
 					// are ignored.
 					if (GameManager.Instance.PlayerChar != null &&

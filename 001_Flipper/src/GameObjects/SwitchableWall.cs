@@ -63,7 +63,7 @@ namespace Flipper.GameObjects
         }
 
         public SwitchableWall(Vector2 position, string resourceBaseName)
-            : base(position, resourceBaseName, 0f, PhsicsWrapper.ActorType.Kinematic)
+            : base(position, resourceBaseName, 0f, ActorType.Kinematic)
         {
             Actor.IgnoreGravity = true;
             Actor.FixedRotation = true;
@@ -80,7 +80,7 @@ namespace Flipper.GameObjects
         }
 
         private SwitchableWall(Vector2 position, string textureResourceName, Vector2? startMarkerPosition, Vector2? endMarkerPosition, int leverId)
-            : base(position, textureResourceName, 0f, PhsicsWrapper.ActorType.Kinematic)
+            : base(position, textureResourceName, 0f, ActorType.Kinematic)
         {
             Actor.IgnoreGravity = true;
             Actor.FixedRotation = true;
@@ -94,6 +94,7 @@ namespace Flipper.GameObjects
 
             mLinearVelocity = 3f;
             mReachedDestination = true;
+            mLeverId = leverId;
             // Puts the wall on the start marker and aims it at the end marker, so a loaded wall
             // always begins at its start.
             RecalculateDirection();
@@ -294,8 +295,8 @@ namespace Flipper.GameObjects
             Vector2 startMarkerPosition = LevelLoader.UnserializeVector2(element.Attribute("startMarkerPosition").Value);
             Vector2 endMarkerPosition = LevelLoader.UnserializeVector2(element.Attribute("endMarkerPosition").Value);
             string textureResourceName = element.Attribute("texture").Value;
-            // The lever id is parsed and passed to the constructor but never assigned to LeverId,
-            // so the wall only joins a lever list through ImportProperties.
+            // The constructor stores the lever id without joining a lever list; LevelLoader links
+            // the wall to that lever after loading.
             int leverId = int.Parse(element.Attribute("leverId").Value, NumberFormatInfo.InvariantInfo);
 
             SwitchableWall switchableWall = new SwitchableWall(position, textureResourceName, startMarkerPosition, endMarkerPosition, leverId);

@@ -77,7 +77,7 @@ namespace Flipper.GameObjects
                         null,
                         0f,
                         Vector2.Zero,
-                        ActorType.ActorTypeKinematic)
+                        ActorType.Kinematic)
         {
             // Unit X is already normalized; the angle comes out as atan(0 / 1) = 0, so the block
             // reports a flat, rightward platform.

@@ -87,7 +87,7 @@ namespace Flipper.GameObjects
         {
             switch (args.CollisionEventType)
             {
-                case UeCollisionEventType.COLLISION_BEGIN:
+                case UeCollisionEventType.Colliding:
                     // Ignores new contacts until the current bend has ended and the body has left,
                     // so overlapping or repeated contacts do not restart the animation.
                     if (mBending)

@@ -41,7 +41,7 @@ namespace Flipper.GameObjects
         /// </summary>
         public Wall(Vector2 position, string typeName)
             : base(position, UnleashedEngine2D.UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(typeName),
-                    GetVertexList(typeName), 0f, PhsicsWrapper.ActorType.Static, false)
+                    GetVertexList(typeName), 0f, ActorType.Static, false)
         {
             Vector2 direction = Vector2.UnitX;
 
@@ -67,7 +67,7 @@ namespace Flipper.GameObjects
             mTextureResourceName = typeName;
         }
 
-        public Wall(Vector2 position, string textureName, float mass, PhsicsWrapper.ActorType actorType)
+        public Wall(Vector2 position, string textureName, float mass, ActorType actorType)
             : base(position, UnleashedEngine2D.UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureName), mass, Vector2.Zero, actorType)
         {
             MovementDirection = Vector2.UnitX;
@@ -77,7 +77,7 @@ namespace Flipper.GameObjects
         }
 
         public Wall(Vector2 position, string resourceName, int width, int height)
-            : base(position, UnleashedEngine2D.UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(resourceName), width, height, 0f, Vector2.Zero, PhsicsWrapper.ActorType.Static)
+            : base(position, UnleashedEngine2D.UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(resourceName), width, height, 0f, Vector2.Zero, ActorType.Static)
         {
             MovementDirection = Vector2.UnitX;
             Angle = 0f;
@@ -85,7 +85,7 @@ namespace Flipper.GameObjects
             mTextureResourceName = resourceName;
         }
 
-        public Wall(Vector2 position, string resourceName, int width, int height, float mass, PhsicsWrapper.ActorType actorType)
+        public Wall(Vector2 position, string resourceName, int width, int height, float mass, ActorType actorType)
             : base(position, UnleashedEngine2D.UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(resourceName), width, height, mass, Vector2.Zero, actorType)
         {
             MovementDirection = Vector2.UnitX;

@@ -284,7 +284,7 @@ namespace Flipper.Screens
                 OnCancel(playerIndex3);
             }
 
-            float ratio = UeScreenManager.VirtualRealResolutionRatio;
+            Vector2 ratio = UeScreenManager.VirtualRealResolutionRatio;
         }
 
         private void NextLevelMenuEntrySelected(object sender, PlayerIndexEventArgs e)

@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using UnleashedEngine2D;
 using UnleashedEngine2D.ScreenManager;
 using UnleashedEngine2D.ScreenManager.Screens;
 

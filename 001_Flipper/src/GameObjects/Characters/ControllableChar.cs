@@ -22,24 +22,24 @@ namespace Flipper.GameObjects.Characters
           /// Every constructor reads the key bindings once, so later changes to the saved controls
           /// apply only after InitializeControls is called again.
           /// </summary>
-          public ControllableChar(Vector2 position, Texture2D sprite, Texture2D colliderTexture, float mass, PhsicsWrapper.ActorType actorType) : base(position, sprite, colliderTexture, mass, actorType) 
+          public ControllableChar(Vector2 position, Texture2D sprite, Texture2D colliderTexture, float mass, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType actorType) : base(position, sprite, colliderTexture, mass, actorType) 
           {
                InitializeControls();
           }
           
-          public ControllableChar(Vector2 position, SpriteSheet spriteSheet, bool loopable, Texture2D colliderTexture, float mass, PhsicsWrapper.ActorType actorType)
+          public ControllableChar(Vector2 position, SpriteSheet spriteSheet, bool loopable, Texture2D colliderTexture, float mass, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType actorType)
                 : base(position, spriteSheet, loopable, colliderTexture, mass, actorType)
           {
                InitializeControls();
           }
 
-          public ControllableChar(Vector2 position, SpriteSheet spriteSheet, bool loopable, int width, int height, float mass, Vector2 offset, PhsicsWrapper.ActorType actorType)
+          public ControllableChar(Vector2 position, SpriteSheet spriteSheet, bool loopable, int width, int height, float mass, Vector2 offset, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType actorType)
                : base(position, spriteSheet, loopable, width, height, mass, offset, actorType)
           {
                InitializeControls();
           }
 
-          public ControllableChar(Vector2 position, SpriteSheet spriteSheet, bool loopable, int radius, float mass, Vector2 offset, PhsicsWrapper.ActorType actorType)
+          public ControllableChar(Vector2 position, SpriteSheet spriteSheet, bool loopable, int radius, float mass, Vector2 offset, UnleashedEngine2D.Physics.PhsicsWrapper.ActorType actorType)
                : base(position, spriteSheet, loopable, radius, mass, offset, actorType) 
           {
                InitializeControls();

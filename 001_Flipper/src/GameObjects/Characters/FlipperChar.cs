@@ -93,7 +93,7 @@ namespace Flipper.GameObjects.Characters
         private UeLayer2D mBackedUpLayer;
 
         public FlipperChar(Vector2 position)
-            : base(position, RunSpriteSheet, true, 28, 1.0f, new Vector2(0.0f, 6.0f))
+            : base(position, RunSpriteSheet, true, 28, 1.0f, new Vector2(0.0f, 6.0f), ActorType.Dynamic)
         {
             Position = position;
 
@@ -352,10 +352,10 @@ namespace Flipper.GameObjects.Characters
             CollidableGameObject gameObject = CollidableGameObject.GetActorObject(args.HitTarget.Actor);
             if (gameObject != null && gameObject is Wall)
             {
-                if (args.CollisionEventType == UeCollisionEventType.BeginContact)
+                if (args.CollisionEventType == UeCollisionEventType.AboutToCollide)
                 {
                     // After a long flip, touching any wall returns to the run animation. A short
-                    // flip keeps its flip animation until PreSolve decides it has landed.
+                    // flip keeps its flip animation until Colliding decides it has landed.
                     if (mJumping && Math.Abs(mJumpingDistance) > JumpingDistanceThreshold)
                     {
                         SwitchAnimation(RunAnimation);
@@ -365,7 +365,7 @@ namespace Flipper.GameObjects.Characters
                         SwitchAnimation(RunAnimation);
                     }
                 }
-                else if (args.CollisionEventType == UeCollisionEventType.PreSolve)
+                else if (args.CollisionEventType == UeCollisionEventType.Colliding)
                 {
                     if (args.ContactNormal != null)
                     {

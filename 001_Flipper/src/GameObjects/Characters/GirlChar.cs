@@ -188,7 +188,7 @@ namespace Flipper.GameObjects.Characters
         /// </summary>
         public GirlChar(Vector2 position)
             : base(position, IdleSpriteSheet, true, 35, 1f,
-                new Vector2(0f, 46f), 0)
+                new Vector2(0f, 46f), ActorType.Dynamic)
         {
             Position = position;
 
@@ -531,7 +531,7 @@ namespace Flipper.GameObjects.Characters
                     FlipperUtils.IsCollidingWithHorizalWall((Vector2)args.ContactNormal) || args.ContactNormal == null) ||
                     cgo is PushableObject && FlipperUtils.IsCollidingWithHorizalWall(((Vector2)args.ContactNormal)))
                 {
-                    if (args.CollisionEventType == UeCollisionEventType.Stopped)
+                    if (args.CollisionEventType == UeCollisionEventType.Colliding)
                     {
                         // A jump only counts as landed after moving more than
                         // JumpingDistanceThreshold along Y. This stops the surface just left from
@@ -551,7 +551,7 @@ namespace Flipper.GameObjects.Characters
                             }
                         }
                     }
-                    else if (args.CollisionEventType == UeCollisionEventType.Continue)
+                    else if (args.CollisionEventType == UeCollisionEventType.Colliding)
                     {
                         // During continued contact, the landing is confirmed with three raycasts
                         // toward gravity. They start 75 and end 120 units out, at X offsets of
@@ -578,10 +578,10 @@ namespace Flipper.GameObjects.Characters
                         }
                     }
 
-                    // The platform is adopted only while jumping or on a Stopped contact, and only
+                    // The platform is adopted only while jumping or on a Colliding contact, and only
                     // when it lies on the gravity side of the character.
                     if ((mState == GirlCharState.Jumping || 
-                        args.CollisionEventType == UeCollisionEventType.Stopped) && 
+                        args.CollisionEventType == UeCollisionEventType.Colliding) && 
                         (mLocalGravity.Y > 0f ? cgo.Position.Y > Position.Y : cgo.Position.Y < Position.Y))
                     {
                         var platform = cgo as IWalkablePlatform;
@@ -619,8 +619,8 @@ namespace Flipper.GameObjects.Characters
                 {
                     // The push candidate is remembered until replaced. It is not cleared when
                     // contact ends, so the distance test in Update is what limits grabbing.
-                    if (args.CollisionEventType == UeCollisionEventType.Stopped ||
-                        args.CollisionEventType == UeCollisionEventType.Started)
+                    if (args.CollisionEventType == UeCollisionEventType.Colliding ||
+                        args.CollisionEventType == UeCollisionEventType.AboutToCollide)
                     {
                         if (cgo is PushableObject)
                         {
@@ -636,8 +636,8 @@ namespace Flipper.GameObjects.Characters
                     mState != GirlCharState.GrabbingLever &&
                     mState != GirlCharState.Stepping)
                 {
-                    if (args.CollisionEventType == UeCollisionEventType.Stopped ||
-                        args.CollisionEventType == UeCollisionEventType.Started)
+                    if (args.CollisionEventType == UeCollisionEventType.Colliding ||
+                        args.CollisionEventType == UeCollisionEventType.AboutToCollide)
                     {
                         if (cgo is Lever)
                         {

@@ -834,7 +834,7 @@ namespace Flipper.GameObjects.Characters
 				{
 					// Wall slide action
 					if (!(actorObject is OneSideBlock) && mCanSlide
-						&& args.CollisionEventType == UeCollisionEventType.Entered)
+						&& args.CollisionEventType == UeCollisionEventType.Colliding)
 					{
 						StartWallSliding(actorObject.Position.X > base.Position.X ? 1 : -1);
 						GameManager.Instance.PlaySfx(HitWallSfx);

@@ -80,7 +80,7 @@ namespace Flipper.GameObjects.Enemies
         /// animations copy its layer and start hidden.
         /// </summary>
         public Bat(Vector2 position)
-            : base(position, BatIdleSpriteSheet, true, 50, 110, 2.0f, Vector2.Zero)
+            : base(position, BatIdleSpriteSheet, true, 50, 110, 2.0f, Vector2.Zero, ActorType.Dynamic)
         {
             // Wall contact ends an attack and player contact kills; both are handled in
             // OnCollision.
@@ -159,7 +159,7 @@ namespace Flipper.GameObjects.Enemies
         void OnCollision(object o, UeCollisionEventArgs args)
         {
             //Si el personaje tocado es la pared, dejo de atacar
-            if (args.CollisionEventType == UeCollisionEventType.OnStart)
+            if (args.CollisionEventType == UeCollisionEventType.Colliding)
             {
                 var gameObject = CollidableGameObject.GetActorObject(args.HitTarget.Actor);
                 if (gameObject != null && gameObject is Wall)
@@ -173,7 +173,7 @@ namespace Flipper.GameObjects.Enemies
 
                 }
             }
-            else if (args.CollisionEventType == UeCollisionEventType.OnEnd)
+            else if (args.CollisionEventType == UeCollisionEventType.CollisionEnd)
             {
 
                 // The kill happens when contact with the player ends, not when it starts.

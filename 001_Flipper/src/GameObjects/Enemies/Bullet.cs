@@ -42,7 +42,7 @@ namespace Flipper.GameObjects.Enemies
         protected float mSpeed = 8;
 
         public Bullet(string resourceName = "ShooterBoy-Bullet", float initialSpeed = 8, bool followPlayer = false)
-            : base(Vector2.Zero, UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>(resourceName), true)
+            : base(Vector2.Zero, UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>(resourceName), true, null, null, 1f, Vector2.Zero, ActorType.Dynamic)
         {
             base.Actor.IgnoreGravity = true;
             base.Actor.FixedRotation = true;
@@ -82,7 +82,7 @@ namespace Flipper.GameObjects.Enemies
         {
             if (Visible)
             {
-                if (args.CollisionEventType == UeCollisionEventType.CollisionDetection
+                if (args.CollisionEventType == UeCollisionEventType.Colliding
                     && !m2DObject.Equals(mHitAnimation))
                 {
                     CollidableGameObject actorObject = CollidableGameObject.GetActorObject(args.HitTarget.Actor);

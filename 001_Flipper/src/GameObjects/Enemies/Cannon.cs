@@ -459,7 +459,7 @@ namespace Flipper.GameObjects.Enemies
             // Only the start of a contact with a live player kills it; staying in contact does not
             // repeat it.
             CollidableGameObject _data = GetActorObject(args.HitTarget.Actor);
-            if (_data != null && _data is ControllableChar && GameManager.Instance.PlayerChar != null && args.CollisionEventType == UeCollisionEventType.OnCollisionBegin && GameManager.Instance.PlayerChar.IsAlive)
+            if (_data != null && _data is ControllableChar && GameManager.Instance.PlayerChar != null && args.CollisionEventType == UeCollisionEventType.Colliding && GameManager.Instance.PlayerChar.IsAlive)
             {
                 GameManager.Instance.PlayerChar.Die();
             }

@@ -106,7 +106,7 @@ namespace Flipper.GameObjects.Enemies
         /// leaves the animations null, and the lines after the if/else then throw.
         /// </summary>
         public ExplosionPlant(Vector2 position, Single? bulletSpeed, string index)
-            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("ExplosionPlant" + index + "Idle"), true, 120, 100, 2, Vector2.Zero, ActorType.Complete)
+            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("ExplosionPlant" + index + "Idle"), true, 120, 100, 2, Vector2.Zero, ActorType.Static)
         {
 
             

@@ -66,7 +66,7 @@ namespace Flipper.GameObjects.Enemies
 
         private void OnCollision(object o, UeCollisionEventArgs args)
         {
-            if (args.CollisionEventType == UeCollisionEventType.Touch)
+            if (args.CollisionEventType == UeCollisionEventType.Colliding)
             {
                 var gameObject = GetActorObject(args.HitTarget.Actor);
 

@@ -81,7 +81,7 @@ namespace Flipper.GameObjects.Enemies
 
 		#region Constructor
 		public Frog(Vector2 position)
-			: base(position, FrogIdleSpriteSheet, true, CollisionWidth, CollisionHeightJumping, 2, Vector2.Zero, ActorType.Sensor)
+			: base(position, FrogIdleSpriteSheet, true, CollisionWidth, CollisionHeightJumping, 2, Vector2.Zero, ActorType.Dynamic)
 		{
 			Actor.OnCollision += OnCollision;
 			Actor.IgnoreGravity = true;
@@ -152,7 +152,7 @@ namespace Flipper.GameObjects.Enemies
 		{
 			// Acts only on the first contact, so staying on a wall does not restart the wait every
 			// frame.
-			if (args.CollisionEventType == UeCollisionEventType.Enter)
+			if (args.CollisionEventType == UeCollisionEventType.Colliding)
 			{
 				CollidableGameObject hit = CollidableGameObject.GetActorObject(args.HitTarget.Actor);
 

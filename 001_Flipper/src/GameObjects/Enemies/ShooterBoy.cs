@@ -86,7 +86,7 @@ namespace Flipper.GameObjects.Enemies
         /// <param name="position"></param>
         public ShooterBoy(Vector2 position)
             : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>("ShooterBoy-Body"), 2.0f,
-                Vector2.Zero, ActorType.Characters)
+                Vector2.Zero, ActorType.Static)
         {
             // Sets the collision handleer of the Actor UePhysicsActor (which is in the base class of this class)
             Actor.OnCollision += this.OnCollision;
@@ -290,7 +290,7 @@ namespace Flipper.GameObjects.Enemies
                             //Shoots a bullet
                             mBullets[mNextFreeBullet++].Shoot(
                                 position: bulletSpawnPosition,
-                                velocity: bulletDirection
+                                dir: bulletDirection
                             );
 
                             //If the mNextFreeBullet is bigger than the length of the array of Bullet, the sets it to 0

@@ -143,7 +143,7 @@ namespace Flipper.GameObjects.Enemies
 
 		void OnCollision(object o, UeCollisionEventArgs args)
 		{
-			if (args.CollisionEventType == UeCollisionEventType.Started)
+			if (args.CollisionEventType == UeCollisionEventType.Colliding)
 			{
 				var collidableObject = GetActorObject(args.HitTarget.Actor);
 				if (collidableObject != null)
