@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using TiledLib;
-using TiledLib.Layer;
 using UnleashedEngine2D;
 using UnleashedEngine2D.Components;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
