@@ -9,7 +9,6 @@ using Microsoft.Xna.Framework;
 using UnleashedEngine2D;
 using UnleashedEngine2D.Components;
 using UnleashedEngine2D.GameScene;
-using UnleashedEngine2D.GameScene.EntitySystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 

@@ -5,7 +5,6 @@ using UnleashedEngine2D;
 using UnleashedEngine2D.GameScene;
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
-using UnleashedEngine2D.Events;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 using System.Xml;
 using Flipper.LevelLoading;
@@ -537,7 +536,7 @@ namespace Flipper.GameObjects
                 Actor.Position = m2DObject.Position;
             }
 
-            var player = Flipper.GameObjects.GameManager.Instance.PlayerChar;
+            var player = GameManager.Instance.PlayerChar;
             if (mAlreadyActivated && player != null)
             {
                 // Re-arms once the player's box no longer overlaps the inverter rectangle, so it

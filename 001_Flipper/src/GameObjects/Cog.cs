@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Xml;
 using System.Xml.Linq;
 using UnleashedEngine2D;
-using UnleashedEngine2D.EntSystem.EntityInterfaces;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Physics.PhsicsWrapper;

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using System.Xml;
 using Microsoft.Xna.Framework.Graphics;
 
-using Flipper.GameObjects.Navigation;
 using Flipper.LevelLoading;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using System.Xml.Linq;

@@ -10,7 +10,6 @@ using UnleashedEngine2D;
 using UnleashedEngine2D.Components;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
-using UnleashedEngine2D.GameScene.Scene2D.Primitive2DNodes;
 using UnleashedEngine2D.Input;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 

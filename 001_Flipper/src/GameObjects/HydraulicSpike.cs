@@ -13,8 +13,6 @@ using UnleashedEngine2D;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
-using UnleashedEngine2D.ResourceManagement;
-using UnleashedEngine2D.Utils;
 
 namespace Flipper.GameObjects
 {

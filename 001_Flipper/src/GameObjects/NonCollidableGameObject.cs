@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using UnleashedEngine2D;
 using UnleashedEngine2D.Components;
-using UnleashedEngine2D.GameScene.ComplexDataStructures;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Helpers;

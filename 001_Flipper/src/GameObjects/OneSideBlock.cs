@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
-using UnleashedEngine2D.Graphics;
 using Microsoft.Xna.Framework.Graphics;
 using Flipper.GameObjects.Characters;
 using System.Xml;

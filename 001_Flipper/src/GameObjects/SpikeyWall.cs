@@ -20,16 +20,13 @@ using System.Globalization;
 
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 using UnleashedEngine2D.GameScene.Scene2D;
-using UnleashedEngine2D.Physics.Collisions;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 
 using Flipper.GameObjects.Characters;
 using Flipper.LevelLoading;
-using Flipper.GameObjects.Triggers;
 
-using UnleashedEngine2D.ResourceManager;
-using UnleashedEngine2D.Core;
 using UnleashedEngine2D.Helpers;
+using UnleashedEngine2D;
 
 #endregion Using Statements
 

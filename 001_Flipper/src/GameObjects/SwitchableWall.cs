@@ -1,20 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnleashedEngine2D.Visuals;
 using UnleashedEngine2D.Physics;
-using UnleashedEngine2D.Utilities;
 using Microsoft.Xna.Framework;
-using UnleashedEngine2D.GameObjects;
 using UnleashedEngine2D;
 using System.Xml;
 using Flipper.LevelLoading;
 using System.Xml.Linq;
 using System.Globalization;
-using Flipper.Effects;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 using Microsoft.Xna.Framework.Audio;
-using Flipper.GameObjects.Waypoints;
 
 namespace Flipper.GameObjects
 {

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using UnleashedEngine2D;
 using Microsoft.Xna.Framework;
-using UnleashedEngine2D.GameObjects;
 using Microsoft.Xna.Framework.Graphics;
-using UnleashedEngine2D.Visuals;
 using System.Xml;
 using System.Xml.Linq;
 using Flipper.LevelLoading;
-using Flipper.Effects;
 using UnleashedEngine2D.Physics;
 using Microsoft.Xna.Framework.Input;
-using UnleashedEngine2D.Utilities;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 
 namespace Flipper.GameObjects

@@ -5,13 +5,11 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Xml.Linq;
 using UnleashedEngine2D;
-using UnleashedEngine2D.EntSystem.Interface;
 using UnleashedEngine2D.GameScene.Scene2D.Physical2DNodes;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Physics;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
-using UnleashedEngine2D.PhysicsExtension;
 
 namespace Flipper.GameObjects
 {

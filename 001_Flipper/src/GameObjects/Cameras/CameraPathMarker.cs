@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Input;
 using UnleashedEngine2D;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
-using UnleashedEngine2D.GameScene.Scene2D.Primitive2DNodes;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D.Cameras;
-using UnleashedEngine2D.Managers;
 
 namespace Flipper.GameObjects.Cameras
 {

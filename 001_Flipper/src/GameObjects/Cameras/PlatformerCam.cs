@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using Flipper.GameObjects.Players;
 
 using UnleashedEngine2D;
 using UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics;

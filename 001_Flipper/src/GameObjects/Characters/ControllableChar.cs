@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using UnleashedEngine2D.Config;
 using UnleashedEngine2D.Components;
 using UnleashedEngine2D.Physics;
 

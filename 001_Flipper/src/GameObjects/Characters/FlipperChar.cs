@@ -10,7 +10,6 @@ using UnleashedEngine2D.Helpers;
 using UnleashedEngine2D.Input;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 using UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics;
-using UnleashedEngine2D.Resources;
 
 namespace Flipper.GameObjects.Characters
 {

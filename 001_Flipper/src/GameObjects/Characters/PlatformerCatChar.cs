@@ -1,5 +1,4 @@
 using System;
-using Flipper.GameObjects.Core;
 using Flipper.GameObjects.ParticleSystems;
 using Flipper.HelperTypes;
 using UnleashedEngine2D;

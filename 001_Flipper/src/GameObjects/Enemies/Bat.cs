@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using Flipper.Factories;
 using Flipper.GameObjects.Characters;
 using Flipper.LevelLoading;
 using Microsoft.Xna.Framework;

@@ -13,8 +13,6 @@ using UnleashedEngine2D.Physics.PhsicsWrapper;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Helpers;
-using Flipper.Menus;
-using Flipper.Helpers.Particles;
 using System.Xml.Linq;
 using System.Xml;
 using System.Globalization;

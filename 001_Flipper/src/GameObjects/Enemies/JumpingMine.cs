@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 using UnleashedEngine2D.Components;
-using UnleashedEngine2D.Events;
 using Flipper.LevelLoading;
 using System.Xml.Linq;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;

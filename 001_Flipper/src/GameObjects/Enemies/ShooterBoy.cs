@@ -7,14 +7,11 @@ using Flipper.LevelLoading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using UnleashedEngine2D;
-using UnleashedEngine2D.GameScene.CameraComponents;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Physics;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 using UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics;
-using UnleashedEngine2D.Rendering;
-using UnleashedEngine2D.ResourceManagement;
 
 namespace Flipper.GameObjects.Enemies
 {

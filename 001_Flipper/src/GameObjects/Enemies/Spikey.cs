@@ -12,9 +12,6 @@ using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.Physics.PhsicsWrapper;
 using UnleashedEngine2D.Cameras;
-using UnleashedEngine2D.FrameRateUtils;
-using UnleashedEngine2D.Inputs;
-using UnleashedEngine2D.SoundSystem;
 using System.Xml;
 using System.Xml.Linq;
 

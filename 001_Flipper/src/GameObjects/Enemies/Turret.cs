@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Flipper.LevelLoading;
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D;
-using UnleashedEngine2D.EffectsSoundMusic;
 
 namespace Flipper.GameObjects.Enemies
 {

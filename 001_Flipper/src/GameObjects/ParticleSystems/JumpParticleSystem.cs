@@ -14,8 +14,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using UnleashedEngine2D.Helpers;
 using System;
-using UnleashedEngine2D.Core;
-using UnleashedEngine2D.GameScene.Scene2D.ParticleSystems;
 
 #endregion Using
 

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using UnleashedEngine2D;
 using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
 using UnleashedEngine2D.GameScene.Scene2D.Particles;
-using UnleashedEngine2D.Graphics;
 using Microsoft.Xna.Framework.Content;
 
 namespace Flipper.GameObjects.ParticleSystems
