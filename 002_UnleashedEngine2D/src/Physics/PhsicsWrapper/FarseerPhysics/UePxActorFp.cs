@@ -522,9 +522,11 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 			return true;
 		}
 
+		// Raised after every step while the shapes still touch, so it reports Colliding again with
+		// the current normal and points; only OnSeparation reports CollisionEnd.
 		void AfterCollisionHandler(Fixture fixtureA, Fixture fixtureB, Contact contact)
 		{	
-			ProcessCollision(fixtureA, fixtureB, UeCollisionEventType.CollisionEnd, null, null);
+			CollisionHandler(fixtureA, fixtureB, contact);
 		}
 
 		bool ProcessCollision(Fixture fixtureA, Fixture fixtureB, UeCollisionEventType collisionEventType, 

@@ -132,6 +132,11 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
             // A shape never registered with AddActorGeometry returns null here, and reading Actor
             // then throws.
             UePxActor nativeActor = GetShape(fixture.Shape).Actor;
+            // -1 skips the ignored actor's fixtures and lets the cast go on.
+            if (nativeActor == this.mRayCastIgnoreActor)
+            {
+                return -1f;
+            }
             this.mRayCastLastActor = nativeActor;
             var callback = userdata as RayCastResultCallback;
             if (callback != null)

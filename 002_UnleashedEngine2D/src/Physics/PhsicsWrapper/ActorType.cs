@@ -1,0 +1,9 @@
+namespace UnleashedEngine2D.Physics.PhsicsWrapper
+{
+    public enum ActorType
+    {
+        Static,
+        Kinematic,
+        Dynamic
+    }
+}
