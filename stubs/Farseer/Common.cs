@@ -35,6 +35,14 @@ namespace FarseerPhysics.Common
 
     public class Vertices : List<Vector2>
     {
+        public void Translate(ref Vector2 value)
+        {
+            for (int i = 0; i < Count; i++)
+            {
+                this[i] += value;
+            }
+        }
+
         public void Scale(ref Vector2 value)
         {
             for (int i = 0; i < Count; i++)

@@ -92,16 +92,21 @@ namespace FarseerPhysics.Dynamics
         {
             Fixture fixture = new Fixture(this, shape);
             FixtureList.Add(fixture);
-            AABB box = shape.ComputeAABB(Vector2.Zero, 0);
-            Vector2 size = box.UpperBound - box.LowerBound;
-            if (size.X > 0 && size.Y > 0)
-                Mass += shape.Density * size.X * size.Y;
+            Mass += MassOf(shape);
             return fixture;
         }
 
         public void DestroyFixture(Fixture fixture)
         {
             FixtureList.Remove(fixture);
+            Mass -= MassOf(fixture.Shape);
+        }
+
+        private static float MassOf(Shape shape)
+        {
+            AABB box = shape.ComputeAABB(Vector2.Zero, 0);
+            Vector2 size = box.UpperBound - box.LowerBound;
+            return size.X > 0 && size.Y > 0 ? shape.Density * size.X * size.Y : 0;
         }
     }
 

@@ -146,8 +146,11 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 			polygonTexture.GetData(data);
 
 			// Each texel is read as a packed uint. The outline is traced from this data at the
-			// texture's width in pixels, then scaled.
+			// texture's width in pixels, moved so the texture centre (the sprite's pivot) is the
+			// body origin, then scaled.
 			Vertices textureVertices = PolygonTools.CreatePolygon(data, polygonTexture.Width, true);
+			Vector2 centre = new Vector2(polygonTexture.Width, polygonTexture.Height) * -0.5f;
+			textureVertices.Translate(ref centre);
 			// This scale is applied directly instead of going through ConvertPixelsToMeters, so
 			// the result does not follow that method's ratio.
 			Vector2 scale = new Vector2(0.02f, 0.02f);
