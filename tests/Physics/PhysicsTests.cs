@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using UnleashedEngine2D;
+using UnleashedEngine2D.GameScene.MultiplePlaneSystem;
+using UnleashedEngine2D.GameScene.Scene2D.Physical2DNodes;
+using UnleashedEngine2D.Physics;
+using UnleashedEngine2D.Physics.PhsicsWrapper;
+using Xunit;
+
+namespace Flipper.Tests.Physics
+{
+    /// <summary>
+    /// Physics through the engine's nodes, in the active plane, far from anything the game placed;
+    /// each test steps the plane itself on the game's thread.
+    /// </summary>
+    [Collection("Game")]
+    public class PhysicsTests
+    {
+        private readonly GameFixture mGame;
+
+        public PhysicsTests(GameFixture game)
+        {
+            mGame = game;
+        }
+
+        private static UePlane Plane { get { return UnleashedEngine.Instance.GetSceneManager().ActualPlane; } }
+
+        private static Texture2D Box(int size)
+        {
+            Texture2D texture = new Texture2D(UnleashedEngine.Instance.GetGraphicsDevice(), size, size);
+            texture.SetData(Array.ConvertAll(new Color[size * size], c => Color.White));
+            return texture;
+        }
+
+        private static UePxSpriteNode Node(Vector2 position, ActorType type)
+        {
+            UePxSpriteNode node = new UePxSpriteNode(Box(20), 20, 20, 1f, Vector2.Zero, null, type);
+            node.Position = position;
+            return node;
+        }
+
+        private static void Step(int frames)
+        {
+            for (int i = 0; i < frames; i++)
+                Plane.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.0 / 60)));
+        }
+
+        private static void WithGravity(Action action)
+        {
+            Vector2 gravity = Plane.PhysicsSystem.Gravity;
+            Plane.PhysicsSystem.Gravity = new Vector2(0, 9.8f);
+            try { action(); }
+            finally { Plane.PhysicsSystem.Gravity = gravity; }
+        }
+
+        [Fact]
+        public void DynamicNodeFallsUnderThePlaneGravity()
+        {
+            mGame.Do(() => WithGravity(() =>
+            {
+                UePxSpriteNode node = Node(new Vector2(50000, 0), ActorType.Dynamic);
+                UePxSpriteNode wall = Node(new Vector2(50100, 0), ActorType.Static);
+                Step(60);
+                // One second at 9.8 m/s² and 50 px/m: about 245 px, stepped forward.
+                Assert.InRange(node.Position.Y, 240f, 255f);
+                Assert.Equal(50000f, node.Position.X);
+                Assert.Equal(node.Actor.Position, node.Position);
+                Assert.Equal(0f, wall.Position.Y);
+                node.Dispose();
+                wall.Dispose();
+            }));
+        }
+
+        [Fact]
+        public void TriggerReportsAnActorEnteringAndLeaving()
+        {
+            mGame.Do(() => WithGravity(() =>
+            {
+                UePxTriggerNode trigger = new UePxTriggerNode(100, 100, new Vector2(51000, 100));
+                UePxSpriteNode node = Node(new Vector2(51000, 0), ActorType.Dynamic);
+                var events = new List<UeCollisionEventType>();
+                bool inside = false;
+                trigger.Actor.OnCollision += (sender, args) =>
+                {
+                    Assert.Same(node.Actor, args.HitTarget.Actor);
+                    events.Add(args.CollisionEventType);
+                };
+                for (int i = 0; i < 90; i++)
+                {
+                    Step(1);
+                    inside |= trigger.Actor.IsColliding();
+                }
+                Assert.True(inside);
+                Assert.False(trigger.Actor.IsColliding());
+                Assert.Equal(new[] { UeCollisionEventType.AboutToCollide, UeCollisionEventType.Colliding, UeCollisionEventType.CollisionEnd }, events);
+                node.Dispose();
+                trigger.Actor.Dispose();
+                trigger.Dispose();
+            }));
+        }
+
+        [Fact]
+        public void TouchingActorsReportCollidingUntilTheyPart()
+        {
+            mGame.Do(() =>
+            {
+                UePxSpriteNode wall = Node(new Vector2(52000, 0), ActorType.Static);
+                UePxSpriteNode node = Node(new Vector2(52010, 0), ActorType.Dynamic);
+                node.Actor.IgnoreGravity = true;
+                var events = new List<UeCollisionEventType>();
+                node.Actor.OnCollision += (sender, args) => events.Add(args.CollisionEventType);
+                Step(5);
+                Assert.DoesNotContain(UeCollisionEventType.CollisionEnd, events);
+                Assert.Equal(5, events.FindAll(e => e == UeCollisionEventType.Colliding).Count);
+                node.Position = new Vector2(52100, 0);
+                Step(1);
+                Assert.Equal(UeCollisionEventType.CollisionEnd, events[events.Count - 1]);
+                node.Dispose();
+                wall.Dispose();
+            });
+        }
+
+        [Fact]
+        public void RayCastReportsTheNearestHitPastTheIgnoredActor()
+        {
+            mGame.Do(() =>
+            {
+                UePxSpriteNode near = Node(new Vector2(53100, 0), ActorType.Static);
+                UePxSpriteNode far = Node(new Vector2(53250, 0), ActorType.Static);
+                var hits = new List<RayCastResultEventArgs>();
+                Plane.PhysicsSystem.Raycast(new Vector2(53000, 0), new Vector2(53400, 0), (sender, args) => hits.Add(args));
+                Plane.PhysicsSystem.Raycast(new Vector2(53000, 0), new Vector2(53400, 0), (sender, args) => hits.Add(args), near.Actor);
+                Assert.Equal(2, hits.Count);
+                Assert.Same(near.Actor, hits[0].Actor);
+                Assert.Same(far.Actor, hits[1].Actor);
+                Assert.Equal(53240f, hits[1].Point.X, 2);
+                Assert.True(hits[1].Normal.X < 0);
+                near.Dispose();
+                far.Dispose();
+            });
+        }
+
+        [Fact]
+        public void TextureColliderIsCentredOnItsSprite()
+        {
+            mGame.Do(() =>
+            {
+                UePxSpriteNode node = new UePxSpriteNode(Box(40), 0f, null, ActorType.Static);
+                node.Position = new Vector2(54000, 0);
+                RayCastResultEventArgs hit = null;
+                Plane.PhysicsSystem.Raycast(new Vector2(53900, 0), new Vector2(54100, 0), (sender, args) => hit = args);
+                Assert.Same(node.Actor, hit.Actor);
+                Assert.Equal(53980f, hit.Point.X, 2);
+                node.Dispose();
+            });
+        }
+    }
+}
