@@ -4,7 +4,8 @@
 // OnCollision on both fixtures (own fixture first) when their bounding boxes begin to overlap,
 // AfterCollision on each later step while the contact stays enabled, and OnSeparation when the overlap
 // ends. No collision response, no solver, no joint constraints. RayCast reports, nearest first, the
-// fixtures whose bounding boxes the segment enters (not those it starts inside).
+// fixtures whose bounding boxes the segment enters (not those it starts inside). RemoveBody also drops
+// the body's joints.
 using System;
 using System.Collections.Generic;
 using System.Linq;

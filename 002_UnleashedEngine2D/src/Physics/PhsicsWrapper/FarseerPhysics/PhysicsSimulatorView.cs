@@ -66,13 +66,12 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
                 {
                     Shape shape = fixture.Shape;
                     int count = shape is CircleShape ? 16 : shape.Points.Count;
-                    for (int i = 0; (Flags & DebugViewFlags.Shape) != 0 && i < count && count > 1; i++)
+                    for (int i = 0; i < count; i++)
                     {
-                        DrawLine(Corner(body, shape, i, count), Corner(body, shape, (i + 1) % count, count), DefaultShapeColor);
-                    }
-                    for (int i = 0; (Flags & DebugViewFlags.PolygonPoints) != 0 && !(shape is CircleShape) && i < count; i++)
-                    {
-                        DrawPoint(Corner(body, shape, i, count), Color.Red);
+                        if ((Flags & DebugViewFlags.Shape) != 0)
+                            DrawLine(Corner(body, shape, i, count), Corner(body, shape, (i + 1) % count, count), DefaultShapeColor);
+                        if ((Flags & DebugViewFlags.PolygonPoints) != 0 && !(shape is CircleShape))
+                            DrawPoint(Corner(body, shape, i, count), Color.Red);
                     }
                     if ((Flags & DebugViewFlags.AABB) != 0)
                         DrawBox(fixture.AABB, Color.Goldenrod);
