@@ -146,8 +146,11 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 			polygonTexture.GetData(data);
 
 			// Each texel is read as a packed uint. The outline is traced from this data at the
-			// texture's width in pixels, then scaled.
+			// texture's width in pixels, moved so the texture centre (the sprite's pivot) is the
+			// body origin, then scaled.
 			Vertices textureVertices = PolygonTools.CreatePolygon(data, polygonTexture.Width, true);
+			Vector2 centre = new Vector2(polygonTexture.Width, polygonTexture.Height) * -0.5f;
+			textureVertices.Translate(ref centre);
 			// This scale is applied directly instead of going through ConvertPixelsToMeters, so
 			// the result does not follow that method's ratio.
 			Vector2 scale = new Vector2(0.02f, 0.02f);
@@ -522,9 +525,11 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 			return true;
 		}
 
+		// Raised after every step while the shapes still touch, so it reports Colliding again with
+		// the current normal and points; only OnSeparation reports CollisionEnd.
 		void AfterCollisionHandler(Fixture fixtureA, Fixture fixtureB, Contact contact)
 		{	
-			ProcessCollision(fixtureA, fixtureB, UeCollisionEventType.CollisionEnd, null, null);
+			CollisionHandler(fixtureA, fixtureB, contact);
 		}
 
 		bool ProcessCollision(Fixture fixtureA, Fixture fixtureB, UeCollisionEventType collisionEventType, 
