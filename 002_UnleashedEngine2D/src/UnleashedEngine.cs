@@ -319,6 +319,14 @@ namespace UnleashedEngine2D
                 };
                 Components.Add(mFrameRateCounter);
             }
+            // F1 opens the console; game input is off while it is shown. The console is also a
+            // game service, so each plane's physics system can register its own command.
+            var console = new XboxWinConsole(game);
+            console.onShow += ConsoleActivated;
+            console.onHide += ConsoleDeactivated;
+            console.AddCommand("CRASHTEST", "Disposes the resource manager and throws", CrashTest);
+            game.Services.AddService(typeof(Components.Console), console);
+            Components.Add(console);
             // Components are initialized here only; components added later through AddComponent
             // are not initialized by the engine.
             foreach (GameComponent gameComponent in this.Components)

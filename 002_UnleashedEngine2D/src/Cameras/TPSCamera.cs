@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D.GameScene.SceneNodes;
-using UnleashedEngine2D.GameScene.SceneNodes.UeDrawableNodes.UeMeshSceneNodes;
-using UnleashedEngine2D.GameScene.SceneNodes.UeLogicSceneNodes;
 using UnleashedEngine2D.Input.InputActionGenerator;
 using UnleashedEngine2D.Physics.SimpleExternalPhysics;
 

@@ -3,7 +3,6 @@ namespace UnleashedEngine2D.GameScene.Scene2D
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using UnleashedEngine2D.Cameras;
-    using UnleashedEngine2D.Resources;
 
     /// <summary>
     /// Sprite drawn from a whole texture or from a sub-rectangle of it; when a rectangle is given,
@@ -14,7 +13,7 @@ namespace UnleashedEngine2D.GameScene.Scene2D
         private Texture2D mSprite;
         private Rectangle? mUvs;
 
-        public UeSprite(string resourceName, Rectangle? uvs)
+        public UeSprite(string resourceName, Rectangle? uvs = null)
         {
             mSprite = UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(resourceName);
 
@@ -30,7 +29,7 @@ namespace UnleashedEngine2D.GameScene.Scene2D
             mUvs = uvs;
         }
 
-        public UeSprite(Texture2D texture, Rectangle? uvs)
+        public UeSprite(Texture2D texture, Rectangle? uvs = null)
         {
             mSprite = texture;
 

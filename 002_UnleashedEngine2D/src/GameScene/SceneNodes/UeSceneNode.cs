@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using UnleashedEngine2D.GameScene.Controllers;
 using UnleashedEngine2D.GameScene.SceneNodes;
 using UnleashedEngine2D.Helpers;
 

@@ -129,8 +129,8 @@ namespace UnleashedEngine2D.GameScene.Scene2D.Particles
             Position = position;
             Velocity = velocity;
             Acceleration = acceleration;
-            // The fixedAngle argument is not applied, and the rotation carries over from the
-            // particle's previous use.
+            // Each use starts at fixedAngle, so no rotation carries over from the previous use.
+            Rotation = fixedAngle;
             this.lifetime = lifetime;
             Scale = scale;
             this.rotationSpeed = rotationSpeed;

@@ -59,6 +59,8 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
             // Maps each Farseer shape back to its wrapper so ray cast hits can report the owning
             // actor.
             this.mGeometryActorMap = new Dictionary<Shape, UePxShape>();
+            ((Console)UnleashedEngine.Instance.GetGame().Services.GetService(typeof(Console)))
+                .AddCommand("PHYSICSDEBUG", "Shows or hides the physics debug view", ToggleDebugInfoCommand);
         }
 
         private void ToggleDebugInfoCommand(string command, string[] param, Console console)

@@ -1,0 +1,8 @@
+namespace UnleashedEngine2D.GameScene.MultiplePlaneSystem
+{
+    public enum LayerSortMode
+    {
+        Back,
+        Front
+    }
+}

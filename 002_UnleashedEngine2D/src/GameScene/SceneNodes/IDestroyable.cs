@@ -1,0 +1,8 @@
+namespace UnleashedEngine2D.GameScene.SceneNodes
+{
+    public interface IDestroyable
+    {
+        bool IsDestroyed { get; set; }
+        void Destroy();
+    }
+}

@@ -1,0 +1,8 @@
+namespace UnleashedEngine2D.Helpers
+{
+    public struct Angles
+    {
+        public float angleX;
+        public float angleZ;
+    }
+}
