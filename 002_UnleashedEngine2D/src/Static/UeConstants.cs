@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework.Graphics;
-using UnleashedEngine2D.EngineComponents;
 using Microsoft.Xna.Framework;
 
 namespace UnleashedEngine2D.Static
