@@ -493,8 +493,8 @@ namespace UnleashedEngine2D.Components
 
         private void AddToLog(string str)
         {
-            // The index wraps modulo 999, not 1000.
-            logPosition = (logPosition + 1) % (MaxLogCapacity - 1);
+            // The index wraps at the log's capacity, so once full the newest entry replaces the oldest.
+            logPosition = (logPosition + 1) % MaxLogCapacity;
             if (log.Count < MaxLogCapacity)
             {
                 log.Add(str);

@@ -1,0 +1,69 @@
+using System;
+using System.Linq;
+using Flipper.GameObjects.ParticleSystems;
+using Microsoft.Xna.Framework;
+using UnleashedEngine2D.GameScene.Scene2D.Particles;
+using Xunit;
+
+namespace Flipper.Tests.Engine
+{
+    [Collection("Game")]
+    public class ParticleSystemTests
+    {
+        private class Jump : JumpParticleSystem
+        {
+            public Jump() : base(new Vector2(100, 100)) { }
+
+            public UeParticle[] Live
+            {
+                get { return particles.Where(p => p.Active).ToArray(); }
+            }
+        }
+
+        private readonly GameFixture mGame;
+
+        public ParticleSystemTests(GameFixture game)
+        {
+            mGame = game;
+        }
+
+        private static GameTime Step(double seconds)
+        {
+            return new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(seconds));
+        }
+
+        [Fact]
+        public void EmittedParticlesMoveAndRetireToThePool()
+        {
+            mGame.Do(() =>
+            {
+                var jump = new Jump();
+                jump.AddParticles(new Vector2(3, 40));
+                Assert.Equal(4, jump.Live.Length);
+                Assert.All(jump.Live, p => Assert.Equal(new Vector2(103, 140), p.Position));
+
+                jump.Draw(Step(0.1), null);
+                Assert.All(jump.Live, p => Assert.NotEqual(new Vector2(103, 140), p.Position));
+
+                jump.Draw(Step(1), null);
+                Assert.Empty(jump.Live);
+                jump.AddParticles(Vector2.Zero);
+                Assert.Equal(4, jump.Live.Length);
+                jump.Destroy();
+            });
+        }
+
+        [Fact]
+        public void EmissionStopsWhenThePoolIsUsedUp()
+        {
+            mGame.Do(() =>
+            {
+                var jump = new Jump();
+                for (int i = 0; i < 101; i++)
+                    jump.AddParticles(Vector2.Zero);
+                Assert.Equal(400, jump.Live.Length);
+                jump.Destroy();
+            });
+        }
+    }
+}
