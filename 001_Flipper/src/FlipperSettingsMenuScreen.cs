@@ -7,11 +7,9 @@ using UnleashedEngine2D;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Storage;
-using UnleashedEngine2D.ParametersSystem;
 using Flipper.GameObjects;
 using UnleashedEngine2D.GameScene;
 using UnleashedEngine2D.ScreenManager;
-using UnleashedEngine2D.ScreenManager.Screens;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 

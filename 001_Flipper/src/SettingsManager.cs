@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D;
 using UnleashedEngine2D.ScreenManager;
-using C = UnleashedEngine2D.UEDataTypes.UeColor;
 
 namespace Flipper
 {

@@ -11,7 +11,6 @@ using Microsoft.Xna.Framework.Media;
 using UnleashedEngine2D;
 using UnleashedEngine2D.ScreenManager;
 using TiledLib;
-using UnleashedEngine2D.ScreenManager.Screens;
 using Flipper.Screens;
 using Microsoft.Xna.Framework.Input.Touch;
 

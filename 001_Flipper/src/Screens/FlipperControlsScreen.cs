@@ -5,7 +5,6 @@ using Flipper.LevelLoading;
 using Microsoft.Xna.Framework.Input;
 using UnleashedEngine2D;
 using UnleashedEngine2D.ScreenManager;
-using UnleashedEngine2D.ScreenManager.Screens;
 
 
 namespace Flipper.Screens

@@ -1,5 +1,4 @@
 using UnleashedEngine2D.ScreenManager;
-using UnleashedEngine2D.ScreenManager.Screens;
 using UnleashedEngine2D;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

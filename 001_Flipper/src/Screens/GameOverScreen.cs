@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using UnleashedEngine2D;
 using UnleashedEngine2D.ScreenManager;
-using UnleashedEngine2D.ScreenManager.Screens;
 
 namespace Flipper.Screens
 {

@@ -8,7 +8,6 @@ using UnleashedEngine2D;
 using UnleashedEngine2D.Cameras;
 using UnleashedEngine2D.GameScene.Scene2D;
 using UnleashedEngine2D.ScreenManager;
-using UnleashedEngine2D.ScreenManager.Screens;
 using Flipper.GameObjects.Cameras;
 using Flipper.GameObjects.Characters;
 

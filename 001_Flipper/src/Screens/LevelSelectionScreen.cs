@@ -12,7 +12,6 @@ using UnleashedEngine2D;
 using UnleashedEngine2D.ScreenManager;
 using System.Collections.Generic;
 using TiledLib;
-using UnleashedEngine2D.ScreenManager.Screens;
 using Flipper.Screens;
 using Microsoft.Xna.Framework.Input.Touch;
 

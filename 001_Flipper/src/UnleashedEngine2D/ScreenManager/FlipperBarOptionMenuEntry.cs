@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
-using UnleashedEngine2D.ScreenManager.Screens;
 
 namespace UnleashedEngine2D.ScreenManager
 {

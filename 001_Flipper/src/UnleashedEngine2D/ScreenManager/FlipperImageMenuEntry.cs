@@ -2,7 +2,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using UnleashedEngine2D.ScreenManager.Screens;
 #endregion
 
 namespace UnleashedEngine2D.ScreenManager

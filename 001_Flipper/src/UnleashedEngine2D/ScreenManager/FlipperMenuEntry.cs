@@ -3,9 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using UnleashedEngine2D;
-using UnleashedEngine2D.GameScene.Interfaces;
-using UnleashedEngine2D.Graphics;
-using UnleashedEngine2D.ScreenManager.Screens;
 
 namespace UnleashedEngine2D.ScreenManager
 {

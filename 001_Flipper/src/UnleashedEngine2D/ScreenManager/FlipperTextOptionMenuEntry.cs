@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using UnleashedEngine2D.Enums;
 
 namespace UnleashedEngine2D.ScreenManager
 {
