@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Flipper.GameObjects.Characters;
+using Flipper.LevelLoading;
+using Flipper.Screens;
+using UnleashedEngine2D;
+using UnleashedEngine2D.ScreenManager;
+using Xunit;
+
+namespace Flipper.Tests.Game
+{
+    /// <summary>
+    /// The three levels of Content/Levels, loaded and played through the game's own code.
+    /// </summary>
+    [Collection("Game")]
+    public class LevelTests
+    {
+        private readonly GameFixture mGame;
+
+        public LevelTests(GameFixture game)
+        {
+            mGame = game;
+        }
+
+        private static FlipperGameScreen Screen { get { return GameManager.Instance.CurrentGamePlayScreen; } }
+
+        private static UeGameScreen Top { get { return UnleashedEngine.Instance.GetScreenManager().GetScreens().Last(); } }
+
+        /// <summary>
+        /// Starts the first level as Main Menu's Play does on a fresh save, and waits for it to run.
+        /// </summary>
+        private FlipperChar StartFirstLevel()
+        {
+            mGame.Do(() => FlipperLoadingScreen.Load(UnleashedEngine.Instance.GetScreenManager(), 0));
+            Assert.True(mGame.WaitUntil(() => Top is FlipperGameScreen && Screen.LevelStarted, 30));
+            return mGame.Get(() => (FlipperChar)GameManager.Instance.PlayerChar);
+        }
+
+        /// <summary>
+        /// Back to the main menu the way the pause screen's Main Menu entry goes.
+        /// </summary>
+        private void LeaveToMainMenu()
+        {
+            mGame.Do(() =>
+            {
+                UeScreenManager screens = UnleashedEngine.Instance.GetScreenManager();
+                UnleashedEngine.Instance.Resume();
+                Screen.ExitScreen();
+                screens.RemoveScreen(Screen);
+                FlipperLoadingScreen.Load(screens, false, null, new UeBackgroundScreen("Sprites\\GUI\\Menu\\Main_Menu\\menu_BG"), new MainMenuScreen());
+            });
+            Assert.True(mGame.WaitUntil(() => Top is MainMenuScreen, 30));
+        }
+
+        [Fact]
+        public void EveryLevelFileLoadsWithEveryObjectAndTogetherTheyCoverTheLoader()
+        {
+            var covered = new HashSet<string>();
+            mGame.Do(() =>
+            {
+                foreach (LevelData data in GameManager.Instance.LevelSettings.Levels)
+                {
+                    List<XElement> layers = XDocument.Load(Path.Combine("Content", "Levels", data.FileName)).Root.Elements("Layer").ToList();
+                    Level level = LevelLoader.LoadLevel(data);
+                    try
+                    {
+                        Assert.NotNull(level.Character);
+                        for (int i = 0; i < layers.Count; i++)
+                        {
+                            List<string> types = layers[i].Descendants("Object").Select(o => o.Attribute("type").Value).ToList();
+                            Assert.Equal(types, level.Layers[i].Objects.Select(o => o?.GetType().Name));
+                            covered.UnionWith(types);
+                        }
+                    }
+                    finally
+                    {
+                        level.Unload();
+                    }
+                }
+            });
+            // LevelLoader's switch hands each type name to that type's InstantiateFromXmlElement.
+            IEnumerable<string> loadable = typeof(LevelLoader).Assembly.GetTypes()
+                .Where(t => t.GetMethod("InstantiateFromXmlElement", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly, null, new[] { typeof(XElement) }, null) != null)
+                .Select(t => t.Name);
+            Assert.Empty(loadable.Except(covered));
+        }
+
+        [Fact]
+        public void ADeathRestartsTheLevelAndIsCounted()
+        {
+            FlipperChar runner = StartFirstLevel();
+            int logged = mGame.Get(() => SaveManager.Instance.ExecutionLog.LevelData.TryGetValue(0, out LevelLogData log) ? log.NumberOfDeaths : 0);
+
+            // Left alone the runner runs off the floor into the spikes below it.
+            Assert.True(mGame.WaitUntil(() => Screen.DeathCount == 1, 20));
+            mGame.Do(() =>
+            {
+                Level level = (Level)typeof(FlipperGameScreen).GetField("mCurrentLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Screen);
+                Assert.Equal(level.SpawnPoint, runner.Position);
+                Assert.False(GameManager.Instance.IsGameOver);
+                Assert.Equal(logged + 1, SaveManager.Instance.ExecutionLog.LevelData[0].NumberOfDeaths);
+                Assert.Equal("Spike", SaveManager.Instance.ExecutionLog.LevelData[0].Deaths.Last().Killer);
+            });
+            LeaveToMainMenu();
+        }
+
+        [Fact]
+        public void ReachingEndLevelSavesProgressAndUnlocksTheNextLevel()
+        {
+            FlipperChar runner = StartFirstLevel();
+
+            // A flip on the floor sends the runner up to the ceiling at the floor's end, past the
+            // shiny and into EndLevel.
+            Assert.True(mGame.WaitUntil(() => !runner.Falling && runner.Jump(), 10));
+            Assert.True(mGame.WaitUntil(() => Top is LevelFinishedScreen, 20));
+            mGame.Do(() =>
+            {
+                SaveGameData progress = SaveManager.Instance.SavedProgress;
+                LevelSaveData saved = progress.LevelData[0];
+                Assert.True(saved.Completed);
+                Assert.Equal(1, progress.NextLevel);
+                Assert.True(progress.LastUnlockedLevel >= 1);
+                Assert.Equal(Screen.CurrentAttemptTimer, saved.BestTime, 3);
+                Assert.Equal(Screen.DeathCount, saved.DeathCount);
+                Assert.Equal(1, saved.ShinyCount);
+            });
+            LeaveToMainMenu();
+        }
+    }
+}
