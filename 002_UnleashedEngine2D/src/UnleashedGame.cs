@@ -6,8 +6,9 @@ namespace UnleashedEngine2D
 {
     /// <summary>
     /// The MonoGame game that UnleashedEngine.RunGame runs: it starts the engine once the
-    /// graphics device exists, shows the configured splash screens one after another and then the
-    /// background and main menu screens, and hands every frame to the engine.
+    /// graphics device exists, shows the configured splash screens one after another, then the
+    /// background screen and, once the boot resource groups have loaded, the main menu, and hands
+    /// every frame to the engine.
     /// </summary>
     public class UnleashedGame : Game
     {
@@ -15,6 +16,7 @@ namespace UnleashedEngine2D
         private readonly GraphicsDeviceManager mGraphicsDeviceManager;
         private int mNextSplashScreen;
         private bool mShowingSplashScreens = true;
+        private bool mMainMenuShown;
         private bool mEngineStarted;
 
         public UnleashedGame(EngineConfig config)
@@ -33,23 +35,19 @@ namespace UnleashedEngine2D
         }
 
         /// <summary>
-        /// Adds the next splash screen, or the background and main menu once none is left.
+        /// Adds the next splash screen, or the background screen once none is left.
         /// </summary>
         private void ShowNextScreens()
         {
             UeScreenManager screenManager = UnleashedEngine.Instance.GetScreenManager();
-            if (mConfig.SplashScreens != null && mNextSplashScreen < mConfig.SplashScreens.Length)
+            if (mNextSplashScreen < SplashScreenCount)
             {
                 screenManager.AddScreen(mConfig.SplashScreens[mNextSplashScreen++], null);
                 return;
             }
             mShowingSplashScreens = false;
-            if (mConfig.ScreensConfiguration == null)
-                return;
-            if (mConfig.ScreensConfiguration.BackgroundScreen != null)
+            if (mConfig.ScreensConfiguration != null && mConfig.ScreensConfiguration.BackgroundScreen != null)
                 screenManager.AddScreen(mConfig.ScreensConfiguration.BackgroundScreen, null);
-            if (mConfig.ScreensConfiguration.MainMenuScreen != null)
-                screenManager.AddScreen(mConfig.ScreensConfiguration.MainMenuScreen, null);
         }
 
         protected override void Update(GameTime gameTime)
@@ -60,6 +58,30 @@ namespace UnleashedEngine2D
             UnleashedEngine.Instance.Update(gameTime);
             if (mShowingSplashScreens && UnleashedEngine.Instance.GetScreenManager().GetScreens().Length == 0)
                 ShowNextScreens();
+            // The main menu needs what the boot groups load, so it waits until they are in.
+            if (!mShowingSplashScreens && !mMainMenuShown && BootResourcesLoaded())
+            {
+                mMainMenuShown = true;
+                if (mConfig.ScreensConfiguration != null && mConfig.ScreensConfiguration.MainMenuScreen != null)
+                    UnleashedEngine.Instance.GetScreenManager().AddScreen(mConfig.ScreensConfiguration.MainMenuScreen, null);
+            }
+        }
+
+        private int SplashScreenCount
+        {
+            get { return mConfig.SplashScreens == null ? 0 : mConfig.SplashScreens.Length; }
+        }
+
+        private bool BootResourcesLoaded()
+        {
+            if (mConfig.ResourceGroupsToLoadOnBoot == null)
+                return true;
+            foreach (AsyncResourceManager.ResourceGroup group in mConfig.ResourceGroupsToLoadOnBoot)
+            {
+                if (!group.IsLoaded)
+                    return false;
+            }
+            return true;
         }
 
         protected override void Draw(GameTime gameTime)
