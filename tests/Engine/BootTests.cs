@@ -20,7 +20,7 @@ namespace Flipper.Tests.Engine
         [Fact]
         public void ProgramStartShowsTheSplashThenTheBackgroundAndTheMainMenu()
         {
-            Assert.Equal(new[] { typeof(TextureSplashScreen), typeof(MainMenuScreen) }, mGame.BootScreens.Take(2));
+            Assert.Equal(new[] { typeof(TextureSplashScreen), typeof(UeBackgroundScreen), typeof(MainMenuScreen) }, mGame.BootScreens.Take(3));
             mGame.Do(() =>
             {
                 // The engine's own resources, loaded by LoadCommonResources before any screen.
