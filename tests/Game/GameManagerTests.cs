@@ -102,7 +102,7 @@ namespace Flipper.Tests.Game
                 }
             });
         }
-    
+
         [Fact]
         public void GameOverKillsThePlayerAndTheLevelCountsTheDeath()
         {
