@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Flipper;
 using Flipper.Screens;
 using UnleashedEngine2D;
@@ -70,11 +71,16 @@ namespace Flipper.Tests
             if (!mThread.IsAlive)
                 throw new InvalidOperationException("the game has stopped");
             Exception error = null;
-            sBlockOnUIThread.Invoke(null, new object[] { (Action)(() =>
+            Task call = Task.Run(() => sBlockOnUIThread.Invoke(null, new object[] { (Action)(() =>
             {
                 try { action(); }
                 catch (Exception e) { error = e; }
-            }) });
+            }) }));
+            while (!call.Wait(100))
+            {
+                if (!mThread.IsAlive)
+                    throw new InvalidOperationException("the game has stopped");
+            }
             if (error != null)
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
