@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -115,7 +114,7 @@ namespace Flipper.Tests.Game
 
             // A flip on the floor sends the runner up to the ceiling at the floor's end, past the
             // shiny and into EndLevel.
-            Assert.True(mGame.WaitUntil(() => !runner.Falling && runner.Jump(), 10));
+            Assert.True(mGame.WaitUntil(() => runner.Actor.IsColliding() && runner.Jump(), 10));
             Assert.True(mGame.WaitUntil(() => Top is LevelFinishedScreen, 20));
             mGame.Do(() =>
             {
