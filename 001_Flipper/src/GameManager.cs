@@ -207,11 +207,19 @@ namespace Flipper
             mColorCorrection.ColorRamp = UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(colorRamp ?? "SPBluRamp");
         }
 
+        /// <summary>
+        /// Kills the player. A game over that ends the level is not counted as a death nor
+        /// restarted by the game screen: the game-over screen offers a restart or the main menu.
+        /// </summary>
         public void GameOver(string killerName, bool levelEnded)
         {
             LastKillerName = killerName;
             IsLevelEnded = levelEnded;
             PlayerChar.Die();
+            if (levelEnded)
+            {
+                CurrentGamePlayScreen.ScreenManager.AddScreen(new GameOverScreen(), null);
+            }
         }
 
         public void LevelFinished()
