@@ -503,6 +503,10 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 			// Contact points come back in meters, and both slots are always converted. The
 			// manifold may hold only one point, and the second slot is converted regardless.
 			contact.GetWorldManifold(out normal, out points);
+			// The manifold normal points from the contact's first fixture to its second; handlers
+			// get it pointing from the other body toward their own.
+			if (contact.FixtureA == fixtureA)
+				normal = -normal;
 			Vector2[] pixelPoints = new Vector2[2];
 
 			pixelPoints[0] = UePxPhysicsSystemFp.ConvertMetersToPixels(points[0]);
