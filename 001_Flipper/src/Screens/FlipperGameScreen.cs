@@ -272,9 +272,9 @@ namespace Flipper.Screens
             }
 
 
-            // Escape is read as a held key, not a new press, so it can add a pause screen on each
-            // update the key is down.
-            if (Keyboard.GetState().IsKeyDown(Keys.Escape))
+            // Escape also opens it on a new press only, so the Escape that closed the pause screen
+            // does not open it again while the key is still down.
+            if (input.IsNewKeyPress(Keys.Escape, ControllingPlayer, out pIndex))
             {
                 ScreenManager.AddScreen(new PauseScreen(), PlayerIndex.One);
             }
