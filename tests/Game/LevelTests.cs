@@ -112,8 +112,8 @@ namespace Flipper.Tests.Game
         {
             FlipperChar runner = StartFirstLevel();
 
-            // A flip on the floor sends the runner up to the ceiling at the floor's end, past the
-            // shiny and into EndLevel.
+            // A flip on the floor sends the runner up to the ceiling, along it past the shiny and
+            // into EndLevel.
             Assert.True(mGame.WaitUntil(() => runner.Actor.IsColliding() && runner.Jump(), 10));
             Assert.True(mGame.WaitUntil(() => Top is LevelFinishedScreen, 20));
             mGame.Do(() =>
