@@ -110,6 +110,13 @@ namespace Flipper.Tests.Game
         [Fact]
         public void ReachingEndLevelSavesProgressAndUnlocksTheNextLevel()
         {
+            // Progress of a player who has not finished the first level yet.
+            mGame.Do(() =>
+            {
+                SaveGameData progress = SaveManager.Instance.SavedProgress;
+                progress.LevelData.Remove(0);
+                progress.NextLevel = progress.LastUnlockedLevel = 0;
+            });
             FlipperChar runner = StartFirstLevel();
 
             // A flip on the floor sends the runner up to the ceiling, along it past the shiny and
@@ -122,7 +129,7 @@ namespace Flipper.Tests.Game
                 LevelSaveData saved = progress.LevelData[0];
                 Assert.True(saved.Completed);
                 Assert.Equal(1, progress.NextLevel);
-                Assert.True(progress.LastUnlockedLevel >= 1);
+                Assert.Equal(1, progress.LastUnlockedLevel);
                 Assert.Equal(Screen.CurrentAttemptTimer, saved.BestTime, 3);
                 Assert.Equal(Screen.DeathCount, saved.DeathCount);
                 Assert.Equal(1, saved.ShinyCount);
