@@ -27,32 +27,15 @@ namespace Flipper.Tests.Game
 
         private static FlipperGameScreen Screen { get { return GameManager.Instance.CurrentGamePlayScreen; } }
 
-        private static UeGameScreen Top { get { return UnleashedEngine.Instance.GetScreenManager().GetScreens().Last(); } }
+        private static UeGameScreen Top { get { return LevelFlow.Top; } }
 
         /// <summary>
         /// Starts the first level as Main Menu's Play does on a fresh save, and waits for it to run.
         /// </summary>
         private FlipperChar StartFirstLevel()
         {
-            mGame.Do(() => FlipperLoadingScreen.Load(UnleashedEngine.Instance.GetScreenManager(), 0));
-            Assert.True(mGame.WaitUntil(() => Top is FlipperGameScreen && Screen.LevelStarted, 30));
+            LevelFlow.Start(mGame, 0);
             return mGame.Get(() => (FlipperChar)GameManager.Instance.PlayerChar);
-        }
-
-        /// <summary>
-        /// Back to the main menu the way the pause screen's Main Menu entry goes.
-        /// </summary>
-        private void LeaveToMainMenu()
-        {
-            mGame.Do(() =>
-            {
-                UeScreenManager screens = UnleashedEngine.Instance.GetScreenManager();
-                UnleashedEngine.Instance.Resume();
-                Screen.ExitScreen();
-                screens.RemoveScreen(Screen);
-                FlipperLoadingScreen.Load(screens, false, null, new UeBackgroundScreen("Sprites\\GUI\\Menu\\Main_Menu\\menu_BG"), new MainMenuScreen());
-            });
-            Assert.True(mGame.WaitUntil(() => Top is MainMenuScreen, 30));
         }
 
         [Fact]
@@ -104,7 +87,7 @@ namespace Flipper.Tests.Game
                 Assert.Equal(logged + 1, SaveManager.Instance.ExecutionLog.LevelData[0].NumberOfDeaths);
                 Assert.Equal("Spike", SaveManager.Instance.ExecutionLog.LevelData[0].Deaths.Last().Killer);
             });
-            LeaveToMainMenu();
+            LevelFlow.LeaveToMainMenu(mGame);
         }
 
         [Fact]
@@ -134,7 +117,7 @@ namespace Flipper.Tests.Game
                 Assert.Equal(Screen.DeathCount, saved.DeathCount);
                 Assert.Equal(1, saved.ShinyCount);
             });
-            LeaveToMainMenu();
+            LevelFlow.LeaveToMainMenu(mGame);
         }
     }
 }
