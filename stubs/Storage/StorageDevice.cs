@@ -5,7 +5,7 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Threading;
+using System.Threading.Tasks;
 
 namespace Microsoft.Xna.Framework.Storage
 {
@@ -30,42 +30,33 @@ namespace Microsoft.Xna.Framework.Storage
             {
                 root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Assembly.GetEntryAssembly().GetName().Name);
             }
-            return Done.Finish(new StorageDevice(root), callback, state);
+            return Finish(new StorageDevice(root), callback, state);
         }
 
         public static StorageDevice EndShowSelector(IAsyncResult result)
         {
-            return (StorageDevice)((Done)result).Value;
+            return (StorageDevice)((Task<object>)result).Result;
         }
 
         public IAsyncResult BeginOpenContainer(string displayName, AsyncCallback callback, object state)
         {
-            return Done.Finish(new StorageContainer(Path.Combine(mRoot, displayName)), callback, state);
+            return Finish(new StorageContainer(Path.Combine(mRoot, displayName)), callback, state);
         }
 
         public StorageContainer EndOpenContainer(IAsyncResult result)
         {
-            return (StorageContainer)((Done)result).Value;
+            return (StorageContainer)((Task<object>)result).Result;
         }
 
-        private sealed class Done : IAsyncResult
+        private static IAsyncResult Finish(object value, AsyncCallback callback, object state)
         {
-            private static readonly WaitHandle Signalled = new ManualResetEvent(true);
-            public object Value;
-            public object AsyncState { get; private set; }
-            public WaitHandle AsyncWaitHandle { get { return Signalled; } }
-            public bool CompletedSynchronously { get { return true; } }
-            public bool IsCompleted { get { return true; } }
-
-            public static Done Finish(object value, AsyncCallback callback, object state)
+            var result = new TaskCompletionSource<object>(state);
+            result.SetResult(value);
+            if (callback != null)
             {
-                Done done = new Done { Value = value, AsyncState = state };
-                if (callback != null)
-                {
-                    callback(done);
-                }
-                return done;
+                callback(result.Task);
             }
+            return result.Task;
         }
     }
 }

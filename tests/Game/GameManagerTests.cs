@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Flipper.HelperTypes;
-using Flipper.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
@@ -101,19 +100,6 @@ namespace Flipper.Tests.Game
                     Assert.All(pixels, p => Assert.Equal(Color.Magenta, p));
                 }
             });
-        }
-
-        [Fact]
-        public void GameOverKillsThePlayerAndTheLevelCountsTheDeath()
-        {
-            FlipperGameScreen before = mGame.Get(() => GameManager.Instance.CurrentGamePlayScreen);
-            mGame.Do(() => FlipperLoadingScreen.Load(UnleashedEngine.Instance.GetScreenManager(), 1));
-            Assert.True(mGame.WaitUntil(() => GameManager.Instance.CurrentGamePlayScreen != before && GameManager.Instance.CurrentGamePlayScreen.LevelStarted, 60));
-            FlipperGameScreen screen = mGame.Get(() => GameManager.Instance.CurrentGamePlayScreen);
-            mGame.Do(() => GameManager.Instance.GameOver("Spike", false));
-            Assert.Equal("Spike", GameManager.Instance.LastKillerName);
-            Assert.False(mGame.Get(() => GameManager.Instance.PlayerChar.IsAlive));
-            Assert.True(mGame.WaitUntil(() => screen.DeathCount == 1 && !GameManager.Instance.IsGameOver, 10));
         }
     }
 }

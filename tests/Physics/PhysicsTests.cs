@@ -110,8 +110,15 @@ namespace Flipper.Tests.Physics
                 UePxSpriteNode node = Node(new Vector2(52010, 0), ActorType.Dynamic);
                 node.Actor.IgnoreGravity = true;
                 var events = new List<UeCollisionEventType>();
-                node.Actor.OnCollision += (sender, args) => events.Add(args.CollisionEventType);
+                Vector2? normal = null;
+                node.Actor.OnCollision += (sender, args) =>
+                {
+                    events.Add(args.CollisionEventType);
+                    normal = normal ?? args.ContactNormal;
+                };
                 Step(5);
+                // The normal points from the wall toward the node, to its right.
+                Assert.True(normal.Value.X > 0);
                 Assert.DoesNotContain(UeCollisionEventType.CollisionEnd, events);
                 Assert.Equal(5, events.FindAll(e => e == UeCollisionEventType.Colliding).Count);
                 node.Position = new Vector2(52100, 0);

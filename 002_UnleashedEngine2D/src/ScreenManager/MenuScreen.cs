@@ -115,11 +115,6 @@ namespace UnleashedEngine2D.ScreenManager
             ExitScreen();
         }
 
-        protected void OnCancel(object sender, PlayerIndexEventArgs e)
-        {
-            OnCancel(e.PlayerIndex);
-        }
-
         /// <summary>
         /// Stacks the entries down the middle of the screen, sliding them in and out with the
         /// transition. Menus with entries at fixed places override it.

@@ -10,15 +10,13 @@ namespace UnleashedEngine2D.ScreenManager
     /// </summary>
     public abstract class UeSplashScreen : UeGameScreen
     {
+        private static readonly TimeSpan HoldTime = TimeSpan.FromSeconds(2);
         private TimeSpan mShownTime;
-
-        public TimeSpan HoldTime { get; protected set; }
 
         protected UeSplashScreen()
         {
             TransitionOnTime = TimeSpan.FromSeconds(1);
             TransitionOffTime = TimeSpan.FromSeconds(1);
-            HoldTime = TimeSpan.FromSeconds(2);
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)

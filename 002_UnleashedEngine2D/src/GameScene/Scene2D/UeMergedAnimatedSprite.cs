@@ -21,9 +21,17 @@ namespace UnleashedEngine2D.GameScene.Scene2D
                 mRectangles[i] = spriteSheet.SourceRectangle(spriteSheet.GetFileNames()[i]);
 
             mSpriteSheet = spriteSheet;
+            mSpriteSheetTexture = spriteSheet.Textures[0];
             mSpriteBacth = UnleashedEngine.Instance.GetSpriteBatch();
             mHeight = mRectangles[0].Height;
             mWidth = mRectangles[0].Width;
+        }
+
+        /// <summary>
+        /// For strips, which set their texture and frames themselves.
+        /// </summary>
+        protected UeMergedAnimatedSprite()
+        {
         }
 
         public override void Draw(GameTime gameTime, Ue2DCamera activeCamera)
@@ -34,7 +42,7 @@ namespace UnleashedEngine2D.GameScene.Scene2D
             // chosen on the previous call.
             Vector2 position = GetScreenPosition(activeCamera);
 
-            mSpriteBacth.Draw(mSpriteSheet.Textures[0], position, (Rectangle?) mRectangles[mActualIndex],
+            mSpriteBacth.Draw(mSpriteSheetTexture, position, (Rectangle?) mRectangles[mActualIndex],
                 mColorToMultiply, mOrientation, mPivot, mScale * actualZoom, mFlipEffect, mDrawSortOrder);
 
             if (UnleashedEngine.Instance.IsPaused() ||
