@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using UnleashedEngine2D;
@@ -102,28 +103,30 @@ namespace Flipper.Tests.Physics
         }
 
         [Fact]
-        public void TouchingActorsReportCollidingUntilTheyPart()
+        public void TouchingActorsReportCollidingOnceThenCollisionEndUntilTheyPart()
         {
             mGame.Do(() =>
             {
-                UePxSpriteNode wall = Node(new Vector2(52000, 0), ActorType.Static);
+                // The node is made first, so it is the contact's first fixture, whose normal is
+                // turned around for it.
                 UePxSpriteNode node = Node(new Vector2(52010, 0), ActorType.Dynamic);
+                UePxSpriteNode wall = Node(new Vector2(52000, 0), ActorType.Static);
                 node.Actor.IgnoreGravity = true;
-                var events = new List<UeCollisionEventType>();
-                Vector2? normal = null;
-                node.Actor.OnCollision += (sender, args) =>
-                {
-                    events.Add(args.CollisionEventType);
-                    normal = normal ?? args.ContactNormal;
-                };
+                var events = new List<UeCollisionEventArgs>();
+                node.Actor.OnCollision += (sender, args) => events.Add(args);
                 Step(5);
+                // The first step reports the approach and the contact, each later one CollisionEnd.
+                Assert.Equal(new[] { UeCollisionEventType.AboutToCollide, UeCollisionEventType.Colliding,
+                    UeCollisionEventType.CollisionEnd, UeCollisionEventType.CollisionEnd,
+                    UeCollisionEventType.CollisionEnd, UeCollisionEventType.CollisionEnd },
+                    events.Select(e => e.CollisionEventType));
                 // The normal points from the wall toward the node, to its right.
-                Assert.True(normal.Value.X > 0);
-                Assert.DoesNotContain(UeCollisionEventType.CollisionEnd, events);
-                Assert.Equal(5, events.FindAll(e => e == UeCollisionEventType.Colliding).Count);
+                Assert.True(events[1].ContactNormal.Value.X > 0);
                 node.Position = new Vector2(52100, 0);
-                Step(1);
-                Assert.Equal(UeCollisionEventType.CollisionEnd, events[events.Count - 1]);
+                Step(2);
+                Assert.Equal(7, events.Count);
+                Assert.Equal(UeCollisionEventType.CollisionEnd, events[6].CollisionEventType);
+                Assert.Null(events[6].ContactNormal);
                 node.Dispose();
                 wall.Dispose();
             });

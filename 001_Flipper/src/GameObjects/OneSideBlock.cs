@@ -48,7 +48,7 @@ namespace Flipper.GameObjects
                 {
                     mNewCollision = true;
                 }
-                else if (args.CollisionEventType == UeCollisionEventType.Colliding && playerPosToExit.Length() > 32)
+                else if (args.CollisionEventType == UeCollisionEventType.CollisionEnd && playerPosToExit.Length() > 32)
                 {
                     mNewCollision = true;
                 }

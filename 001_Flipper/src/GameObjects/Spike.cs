@@ -60,9 +60,10 @@ namespace Flipper.GameObjects
 
         private void OnCollision(object o, UeCollisionEventArgs args)
         {
-            // Only Colliding contacts kill, so a contact that only ever reports AboutToCollide or
-            // CollisionEnd does not trigger game over.
-            if (args.CollisionEventType != UeCollisionEventType.Colliding)
+            // Only CollisionEnd kills: the engine raises it on each step while the shapes still
+            // touch and once more when they part, so the first touch alone (AboutToCollide,
+            // Colliding) does not trigger game over.
+            if (args.CollisionEventType != UeCollisionEventType.CollisionEnd)
             {
                 return;
             }

@@ -551,7 +551,7 @@ namespace Flipper.GameObjects.Characters
                             }
                         }
                     }
-                    else if (args.CollisionEventType == UeCollisionEventType.Colliding)
+                    else if (args.CollisionEventType == UeCollisionEventType.CollisionEnd)
                     {
                         // During continued contact, the landing is confirmed with three raycasts
                         // toward gravity. They start 75 and end 120 units out, at X offsets of

@@ -529,11 +529,9 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 			return true;
 		}
 
-		// Raised after every step while the shapes still touch, so it reports Colliding again with
-		// the current normal and points; only OnSeparation reports CollisionEnd.
 		void AfterCollisionHandler(Fixture fixtureA, Fixture fixtureB, Contact contact)
 		{	
-			CollisionHandler(fixtureA, fixtureB, contact);
+			ProcessCollision(fixtureA, fixtureB, UeCollisionEventType.CollisionEnd, null, null);
 		}
 
 		bool ProcessCollision(Fixture fixtureA, Fixture fixtureB, UeCollisionEventType collisionEventType, 
