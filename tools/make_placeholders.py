@@ -36,6 +36,7 @@ GUI = {G + "Main_Menu/menu_BG": (1920, 1080, "bg", [("Flipper", 960, 280, 120)])
        C + "Config_controls_selected": (340, 100, "hl", []), C + "Config_controls_box": (320, 90, "dim", []),
        **{C + "Config_controls_" + k.lower(): (320, 60, "clear", [(k, 160, 30, 36)]) for k in ["Left", "Right", "Jump", "Crouch"]},
        M + "menu_credits": (1920, 1080, "bg", [("Credits", 960, 200, 80)]),
+       "Sprites/GUI/Story/story1": (1920, 1080, "bg", [("Story 1", 960, 540, 80)]),
        M + "loading": (1920, 1080, "bg", [("Loading...", 960, 540, 80)]),
        G + "chapter_menu_back": (1920, 1080, "bg", []),
        **{G + "chapter_%d_%s" % (n, s): (600, 150, "obj", [("Chapter %d" % n, 300, 75, 56)]) for n in (1, 2) for s in ("selected", "unselected")},

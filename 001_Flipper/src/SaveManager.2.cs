@@ -155,7 +155,7 @@ namespace Flipper
         }
 
         /// <summary>
-        /// Runs as the callback of BeginOpenContainer, and replaces the whole
+        /// Runs on the async callback thread from BeginOpenContainer, and replaces the whole
         /// progress file with the current in-memory data.
         /// </summary>
         void GotContainerToSave(IAsyncResult result)
@@ -236,8 +236,8 @@ namespace Flipper
             // skipped.
             if (mDevice != null)
             {
-                // The storage stand-in runs the callback before BeginOpenContainer returns, so the
-                // file is written when Save returns.
+                // The write is asynchronous and returns before the file exists, so a save started
+                // just before exit may not finish.
                 mDevice.BeginOpenContainer(ProgressFolder, GotContainerToSave, null);
             }
         }

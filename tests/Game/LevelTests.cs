@@ -81,8 +81,7 @@ namespace Flipper.Tests.Game
             Assert.True(mGame.WaitUntil(() => Screen.DeathCount == 1, 20));
             mGame.Do(() =>
             {
-                Level level = (Level)typeof(FlipperGameScreen).GetField("mCurrentLevel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Screen);
-                Assert.Equal(level.SpawnPoint, runner.Position);
+                Assert.Equal(LevelFlow.SpawnPoint, runner.Position);
                 Assert.False(GameManager.Instance.IsGameOver);
                 Assert.Equal(logged + 1, SaveManager.Instance.ExecutionLog.LevelData[0].NumberOfDeaths);
                 Assert.Equal("Spike", SaveManager.Instance.ExecutionLog.LevelData[0].Deaths.Last().Killer);

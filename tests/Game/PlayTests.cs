@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Flipper.LevelLoading;
 using Flipper.Screens;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -17,10 +18,35 @@ namespace Flipper.Tests.Game
     {
         public static UeGameScreen Top { get { return UnleashedEngine.Instance.GetScreenManager().GetScreens().Last(); } }
 
+        /// <summary>
+        /// A frame in which the key is newly down.
+        /// </summary>
+        public static UeInputState Press(Keys key)
+        {
+            UeInputState input = new UeInputState();
+            input.CurrentKeyboardStates[0] = new KeyboardState(key);
+            return input;
+        }
+
         public static void Start(GameFixture game, int level)
         {
             game.Do(() => FlipperLoadingScreen.Load(UnleashedEngine.Instance.GetScreenManager(), level));
-            Assert.True(game.WaitUntil(() => Top is FlipperGameScreen && GameManager.Instance.CurrentGamePlayScreen.LevelStarted, 30));
+            // Enter closes each intro screen that the level's settings put before it.
+            Assert.True(game.WaitUntil(() =>
+            {
+                if (!(Top is FlipperGameScreen || Top is FlipperLoadingScreen || Top.IsExiting))
+                    Top.HandleInput(Press(Keys.Enter));
+                return Top is FlipperGameScreen && GameManager.Instance.CurrentGamePlayScreen.LevelStarted;
+            }, 30));
+        }
+
+        public static Vector2 SpawnPoint
+        {
+            get
+            {
+                return ((Level)typeof(FlipperGameScreen).GetField("mCurrentLevel", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(GameManager.Instance.CurrentGamePlayScreen)).SpawnPoint;
+            }
         }
 
         public static void LeaveToMainMenu(GameFixture game)
@@ -53,27 +79,71 @@ namespace Flipper.Tests.Game
 
         private static FlipperGameScreen Screen { get { return GameManager.Instance.CurrentGamePlayScreen; } }
 
+        private static void SelectEntry(int entry)
+        {
+            ((List<IMenuEntry>)typeof(MenuScreen).GetField("menuEntries", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(LevelFlow.Top))[entry].OnSelectEntry(PlayerIndex.One);
+        }
+
         private void Select<TNext>(int entry) where TNext : UeGameScreen
         {
-            mGame.Do(() => ((List<IMenuEntry>)typeof(MenuScreen).GetField("menuEntries", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(LevelFlow.Top))[entry].OnSelectEntry(PlayerIndex.One));
+            mGame.Do(() => SelectEntry(entry));
             Assert.True(mGame.WaitUntil(() => LevelFlow.Top is TNext, 30));
+        }
+
+        /// <summary>
+        /// Selects an entry that restarts the level, and checks in the same frame that it did: the
+        /// runner, which had run on, is back at the spawn point, and the attempt timer is at zero.
+        /// </summary>
+        private void SelectRestart(int entry)
+        {
+            mGame.Do(() =>
+            {
+                Assert.NotEqual(LevelFlow.SpawnPoint, GameManager.Instance.PlayerChar.Position);
+                SelectEntry(entry);
+                Assert.Equal(LevelFlow.SpawnPoint, GameManager.Instance.PlayerChar.Position);
+                Assert.Equal(0, Screen.CurrentAttemptTimer);
+            });
+            Assert.True(mGame.WaitUntil(() => LevelFlow.Top is FlipperGameScreen && GameManager.Instance.PlayerChar.IsAlive, 30));
         }
 
         private void PressEscape()
         {
-            mGame.Do(() =>
-            {
-                UeInputState input = new UeInputState();
-                input.CurrentKeyboardStates[0] = new KeyboardState(Keys.Escape);
-                LevelFlow.Top.HandleInput(input);
-            });
+            mGame.Do(() => LevelFlow.Top.HandleInput(LevelFlow.Press(Keys.Escape)));
         }
 
         private void Pause()
         {
             PressEscape();
             Assert.True(mGame.WaitUntil(() => LevelFlow.Top is PauseScreen && UnleashedEngine.Instance.IsPaused(), 30));
+        }
+
+        [Fact]
+        public void PlayShowsTheFirstLevelsCinematicStoryPictureAndSplashBeforeTheLevel()
+        {
+            int next = mGame.Get(() => SaveManager.Instance.SavedProgress.NextLevel);
+            mGame.Do(() => SaveManager.Instance.SavedProgress.NextLevel = 0);
+            var shown = new List<System.Type>();
+            try
+            {
+                mGame.Do(() => SelectEntry(0));
+                Assert.True(mGame.WaitUntil(() =>
+                {
+                    UeGameScreen top = LevelFlow.Top;
+                    if (!(top is FlipperLoadingScreen) && (shown.Count == 0 || shown[shown.Count - 1] != top.GetType()))
+                        shown.Add(top.GetType());
+                    // Enter closes the story picture; the cinematic and the splash end by themselves.
+                    if (top is FlipperStoryScreen && !top.IsExiting)
+                        top.HandleInput(LevelFlow.Press(Keys.Enter));
+                    return top is FlipperGameScreen && Screen.LevelStarted;
+                }, 30));
+            }
+            finally
+            {
+                mGame.Do(() => SaveManager.Instance.SavedProgress.NextLevel = next);
+            }
+            Assert.Equal(new[] { typeof(CinematicScreen), typeof(FlipperStoryScreen), typeof(TextureSplashScreen), typeof(FlipperGameScreen) }, shown);
+            LevelFlow.LeaveToMainMenu(mGame);
         }
 
         [Fact]
@@ -92,22 +162,26 @@ namespace Flipper.Tests.Game
             Pause();
             Select<FlipperControlsScreen>(3);
             Select<PauseScreen>(5);
-            Select<LevelSelectionScreen>(2);
-            Assert.Equal(0, mGame.Get(() => (int)typeof(MenuScreen).GetField("selectedEntry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LevelFlow.Top)));
-
-            LevelFlow.Start(mGame, 0);
-            Pause();
             Select<MainMenuScreen>(4);
+
+            // The map opens with the level being played selected.
+            LevelFlow.Start(mGame, 1);
+            Pause();
+            Select<LevelSelectionScreen>(2);
+            Assert.Equal(1, mGame.Get(() => (int)typeof(MenuScreen).GetField("selectedEntry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(LevelFlow.Top)));
+            PressEscape();
+            Assert.True(mGame.WaitUntil(() => LevelFlow.Top is MainMenuScreen, 30));
         }
 
         [Fact]
         public void LevelFinishedReplaysGoesToTheNextLevelAndToTheMap()
         {
             LevelFlow.Start(mGame, 0);
+            mGame.Run(0.5);
             // EndLevel's call when the player reaches it.
             mGame.Do(() => GameManager.Instance.LevelFinished());
             Assert.True(mGame.WaitUntil(() => LevelFlow.Top is LevelFinishedScreen, 30));
-            Select<FlipperGameScreen>(1);
+            SelectRestart(1);
             Assert.Equal(0, mGame.Get(() => Screen.CurrentLevelIndex));
 
             mGame.Do(() => GameManager.Instance.LevelFinished());
@@ -140,9 +214,10 @@ namespace Flipper.Tests.Game
         public void AGameOverThatEndsTheLevelOffersARestart()
         {
             LevelFlow.Start(mGame, 0);
+            mGame.Run(0.5);
             mGame.Do(() => GameManager.Instance.GameOver("Test", true));
             Assert.True(mGame.WaitUntil(() => LevelFlow.Top is GameOverScreen, 30));
-            Select<FlipperGameScreen>(0);
+            SelectRestart(0);
             mGame.Do(() =>
             {
                 Assert.False(UnleashedEngine.Instance.IsPaused());
