@@ -154,7 +154,12 @@ namespace Flipper.GameObjects.Cameras
         {
             mCurrentSpeed = Vector2.Zero;
             // Start at first Waypoint
-            if (CameraWaypoint.CameraWaypoints.Count <= 0) return;
+            if (CameraWaypoint.CameraWaypoints.Count <= 0)
+            {
+                mCurrentDirection = Vector2.UnitX;
+                mTargetWaypoint = -1;
+                return;
+            }
 
             Position = new Vector3(CameraWaypoint.CameraWaypoints[0].Position, CalculateDefaultZoomLevel(currentZoomFactor));
 
