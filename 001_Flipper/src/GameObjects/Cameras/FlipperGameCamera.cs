@@ -127,7 +127,7 @@ namespace Flipper.GameObjects.Cameras
                 GameManager.Instance.PlayerChar.Position.Y + viewVerticalOffset.Y, elapsedSeconds);
             Vector2 viewTopCorner = new Vector2(
                 Position.X + curHorizontalIncrement,
-                GameManager.Instance.PlayerChar.Position.Y + viewVerticalOffset.Y);
+                Position.Y + curVerticalIncrement);
             // These four probes sit on the view's edges. A direction is allowed only if some
             // path-marker rectangle contains the matching probe.
             Point topLeftPoint = new Point((int)viewTopCorner.X, (int)(viewTopCorner.Y + viewVerticalSpan * 0.5f));
