@@ -257,7 +257,7 @@ namespace Flipper.GameObjects.Characters
         {
             if (!mJumping && !mFalling)
             {
-                if (mSliding)
+                if (mSliding || mCrouchedShape.Enabled)
                 {
                     // Restores the standing shape before the flip, so a slide cannot carry over
                     // into the air.
@@ -377,9 +377,9 @@ namespace Flipper.GameObjects.Characters
                             if (mJumping)
                             {
                                 mJumping = false;
-                                // A flip shorter than the threshold never left the lift animation
-                                // for a landing, so the animation is left alone.
-                                if (Math.Abs(mJumpingDistance) > JumpingDistanceThreshold && m2DObject != RunAnimation)
+                                // Any flip that lands returns to the run animation, whatever its
+                                // travelled distance.
+                                if (m2DObject != RunAnimation)
                                 {
                                     SwitchAnimation(RunAnimation);
                                 }
