@@ -367,6 +367,8 @@ namespace Flipper.GameObjects.Characters
         {
             RunAnimation.Layer = layer;
             RunStopAnimation.Layer = layer;
+            DeadAnimation.Layer = layer;
+            RespawnAnimation.Layer = layer;
             FlipLiftAnimation.Layer = layer;
             FlipLoopAnimation.Layer = layer;
             FlipLandAnimation.Layer = layer;
