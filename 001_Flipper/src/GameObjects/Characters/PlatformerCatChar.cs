@@ -470,6 +470,7 @@ namespace Flipper.GameObjects.Characters
 		{
 			this.RunAnimation.Layer = layer;
 			this.RunStopAnimation.Layer = layer;
+			this.Run2FallAnimation.Layer = layer;
 			this.JumpAnimation.Layer = layer;
 			this.FallingAnimation.Layer = layer;
 			this.LandingAnimation.Layer = layer;
