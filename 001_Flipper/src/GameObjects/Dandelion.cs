@@ -185,7 +185,7 @@ namespace Flipper.GameObjects
             try
             {
                 // If only the end attribute is missing, the start marker has already moved.
-                // IdleArea is not recalculated here.
+                // IdleArea is recalculated after this block.
                 dandelion.StartMarker.Position = LevelLoader.UnserializeVector2(element.Attribute("startMarkerPosition").Value);
                 dandelion.EndMarker.Position = LevelLoader.UnserializeVector2(element.Attribute("endMarkerPosition").Value);
             }
@@ -193,6 +193,7 @@ namespace Flipper.GameObjects
             {
             }
 
+            dandelion.RecalculateDirection();
             return dandelion;
         }
 
