@@ -534,7 +534,7 @@ namespace Flipper.GameObjects.Enemies
             float _speed = 8;
             // Throws if the speed attribute is absent; an unparsable value leaves speed at 0,
             // because TryParse overwrites the default.
-            float.TryParse(element.Attribute("speed").Value, out _speed);
+            float.TryParse(element.Attribute("speed").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _speed);
             string _resourceName = "CannonIdle";
 
             if (element.Attribute("resourceName") != null)
@@ -561,7 +561,7 @@ namespace Flipper.GameObjects.Enemies
             float _fireDist;
             // fireDist is optional so files without it keep the default of 0, firing at any
             // distance.
-            if (element.Attribute("fireDist") != null && float.TryParse(element.Attribute("fireDist").Value, out _fireDist))
+            if (element.Attribute("fireDist") != null && float.TryParse(element.Attribute("fireDist").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out _fireDist))
             {
                 _result.mFireDist = _fireDist;
             }
