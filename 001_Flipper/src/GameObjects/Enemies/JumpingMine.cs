@@ -194,9 +194,13 @@ namespace Flipper.GameObjects.Enemies
             {
                 if (bullet != null)
                 {
-                    bullet.Layer = this.Layer;
+                    bullet.Layer = layer;
                 }
             }
+
+            mJumpingMineFireAnimation.Layer = layer;
+            mJumpingMineFireEndAnimation.Layer = layer;
+            mJumpingMineIdleAnimation.Layer = layer;
         }
 
         public override void Update(GameTime gameTime)
