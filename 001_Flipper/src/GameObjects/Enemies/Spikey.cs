@@ -148,8 +148,9 @@ namespace Flipper.GameObjects.Enemies
 					{
 						Wall wall = collidableObject as Wall;
 						// Scales the wall direction so X is 1, e.g. (2, 1) becomes (1, 0.5), so a
-						// sign of +1 always moves right. A vertical wall (X of 0) divides by zero.
-						mMovementDirection = wall.MovementDirection * new Vector2(1 / wall.MovementDirection.X);
+						// sign of +1 always moves right. A vertical wall (X of 0) keeps the previous direction.
+						if (wall.MovementDirection.X != 0)
+							mMovementDirection = wall.MovementDirection * new Vector2(1 / wall.MovementDirection.X);
 						mFixedAngleJoint.TargetAngle = wall.Angle;
 					}
 					else if (collidableObject is ControllableChar && GameManager.Instance.PlayerChar.IsAlive)
