@@ -23,14 +23,14 @@ namespace Flipper.GameObjects.Enemies
         #region Properties
 
         /// <summary>
-        /// Write-only: the value is pushed into every rocket already in mBullets and not stored, so
-        /// rockets created later do not receive it, and ExportProperties still reports
-        /// mRocketsTurnSpeed.
+        /// Write-only: the value is stored in mRocketsTurnSpeed and pushed into every rocket
+        /// already in mBullets.
         /// </summary>
         protected float TurnSpeed
         {
             set
             {
+                mRocketsTurnSpeed = value;
                 foreach (var bullet in mBullets)
                 {
                     // The cast throws if mBullets ever holds a bullet that is not a Rocket.
@@ -94,8 +94,8 @@ namespace Flipper.GameObjects.Enemies
             float turnSpeed = Settings.ROCKET_DEFAULT_TURN_SPEED;
             // TryParse sets its out value to 0 on failure, so a bad attribute gives 0, not the
             // default set above. A missing attribute throws at .Value.
-            float.TryParse(element.Attribute("speed").Value, out speed);
-            float.TryParse(element.Attribute("turnSpeed").Value, out turnSpeed);
+            float.TryParse(element.Attribute("speed").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out speed);
+            float.TryParse(element.Attribute("turnSpeed").Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out turnSpeed);
             var turret = new Turret(
                 LevelLoader.UnserializeVector2(element.Attribute("position").Value),
                 speed,
