@@ -238,8 +238,8 @@ namespace Flipper.GameObjects
             int height = 0;
             if (mHorizontal)
             {
-                width = mWidth * mElementHeight;
-                height = mHeight * mElementWidth;
+                width = mWidth * mElementWidth;
+                height = mHeight * mElementHeight;
             }
             else
             {
