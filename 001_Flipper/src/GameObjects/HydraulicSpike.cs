@@ -354,13 +354,12 @@ namespace Flipper.GameObjects
         {
             mSpike.Reset();
             mBase.Reset();
-            // The position is corrected from the old state here, because the state is only
-            // restored to the initial state three lines later.
-            CorrectSpikeyPosition();
             mCurrentVelocity = 0;
             mCurTime = 0;
             // A spike that was mid-cycle is snapped back to its initial state with a zeroed timer.
             mState = mInitialState;
+            // The position is corrected once the state is restored to the initial state.
+            CorrectSpikeyPosition();
         }
 
         /// <summary>
@@ -485,10 +484,9 @@ namespace Flipper.GameObjects
                     }
                     break;
             }
-            // The velocity is scaled by delta a second time. At 60 fps, 640 * 0.0167 gives about
-            // 10.7, so the actual travel depends on the physics step and need not match the travel
-            // distance.
-            mSpike.Actor.LinearVelocity = mDir * mCurrentVelocity * delta;
+            // The velocity is in units per second, so the spike covers the travel distance over
+            // the show or hide time.
+            mSpike.Actor.LinearVelocity = mDir * mCurrentVelocity;
         }
     }
 }
