@@ -77,12 +77,14 @@ namespace Flipper.GameObjects
         }
 
         /// <summary>
-        /// The pulled state is restored, but orientation is not. mSwitching also stays as it was.
+        /// The pulled state, orientation and switching flag are restored to their defaults.
         /// </summary>
         public override void Reset()
         {
             base.Reset();
             mPulledRight = mIsDefaultRight;
+            Orientation = MathHelper.Pi / 4 * (mIsDefaultRight ? 1 : -1);
+            mSwitching = false;
         }
 
         public override void Destroy()
