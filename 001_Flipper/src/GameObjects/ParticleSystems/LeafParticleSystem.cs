@@ -201,7 +201,7 @@ namespace Flipper.GameObjects.ParticleSystems
             mMarker.Position = Position;
             // The countdown starts at zero, so the first Draw goes negative and emits at once.
             mTimeTillTrailPuff -= gameTime.ElapsedGameTime;
-            if (mTimeTillTrailPuff < TimeSpan.Zero)
+            if (!float.IsInfinity(mTimeBetweenPuffs) && mTimeTillTrailPuff < TimeSpan.Zero)
             {
                 // The offset is zero, so particles spawn exactly at the emitter position.
                 AddParticles(Vector2.Zero);
