@@ -82,7 +82,7 @@ namespace Flipper.GameObjects
 
             List<PhysicalWall> resultWalls = new List<PhysicalWall>();
             // The matrix is built a single time; grouped walls leave the list but stay in the
-            // matrix, so later scans can visit them again.
+            // matrix, and later scans skip them.
             var matrix = GetWallMatrix(walls);
             List<Vector2> currentVertexList = null;
             List<Wall> visitedWalls = null;
@@ -104,7 +104,7 @@ namespace Flipper.GameObjects
                     // the wall taken just before it, not any wall already in the group.
                     for (int i = 0; i < matrix.GetLength(0); i++)
                     {
-                        if (matrix[i, j] != null)
+                        if (matrix[i, j] != null && walls.Contains(matrix[i, j]))
                         {
 
                             // Si la coleccion de vertices actual es null
@@ -194,10 +194,10 @@ namespace Flipper.GameObjects
                     walls.Remove(wall);
                 }
 
-                // After this reset currentVertexList is no longer null, so on the next scan no new
-                // group is started and no new seed wall is taken.
+                // After this reset currentVertexList is null, so the next scan starts a new
+                // group from a new seed wall.
                 visitedWalls = new List<Wall>();
-                currentVertexList = new List<Vector2>();
+                currentVertexList = null;
             }
 
             return resultWalls;
