@@ -172,9 +172,9 @@ namespace Flipper.GameObjects
         /// </summary>
         public override Dictionary<string, string> ExportProperties()
         {
-            // This exports the arm's current speed. After a kill or a Reset it is 0, not the speed
-            // in mAngleVel.
-            return new Dictionary<string, string>() { { AngularVelocityKey, MathHelper.ToDegrees(Actor.AngularVelocity).ToString(CultureInfo.InvariantCulture) },
+            // This exports the arm's configured speed in mAngleVel, not its current speed, which is
+            // 0 after a kill or a Reset.
+            return new Dictionary<string, string>() { { AngularVelocityKey, MathHelper.ToDegrees(mAngleVel).ToString(CultureInfo.InvariantCulture) },
                 { BladeAngularVelocityKey, MathHelper.ToDegrees(mBlade.Actor.AngularVelocity).ToString(CultureInfo.InvariantCulture) },
                 { StartAngleKey, mStartAngle.ToString(CultureInfo.InvariantCulture) }};
         }
@@ -202,7 +202,7 @@ namespace Flipper.GameObjects
             base.EditorSerialize(objectNode);
             objectNode.SetAttribute("texture", this.mTextureResourceName);
             objectNode.SetAttribute("baseTexture", this.mBaseTextureResourceName);
-            objectNode.SetAttribute("angularVelocity", this.Actor.AngularVelocity.ToString(CultureInfo.InvariantCulture));
+            objectNode.SetAttribute("angularVelocity", this.mAngleVel.ToString(CultureInfo.InvariantCulture));
             objectNode.SetAttribute("bladeAngularVelocity", this.mBlade.Actor.AngularVelocity.ToString(CultureInfo.InvariantCulture));
             objectNode.SetAttribute("startAngle", this.mStartAngle.ToString(CultureInfo.InvariantCulture));
             objectNode.SetAttribute("bladeScale", LevelLoader.SerializeVector2(mBlade.Sprite.Scale));
