@@ -48,6 +48,10 @@ namespace Flipper.GameObjects
                 }
                 else
                 {
+                    if (Lever.LeverWallMap.ContainsKey(mLeverId))
+                    {
+                        Lever.LeverWallMap[mLeverId].Remove(this);
+                    }
                     Lever.LeverWallMap.Add(value, new List<SwitchableWall>());
                 }
 
