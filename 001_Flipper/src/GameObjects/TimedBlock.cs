@@ -171,8 +171,8 @@ namespace Flipper.GameObjects
             SwitchAnimation(mIdleAnimation);
             mCurTime = 0;
 
-            // Collision is switched on above even for a block that starts hidden; it is switched
-            // off the first time a Hiding phase ends.
+            // Collision is switched on above; a block that starts hidden in game has it switched
+            // off again below.
             mState = mInitialState;
 
             // In the editor a hidden block stays visible so it can still be selected and placed;
@@ -180,6 +180,7 @@ namespace Flipper.GameObjects
             if (mState == State.Hidden && !GameManager.Instance.InEditor)
             {
                 Enabled = false;
+                SetCubeCollision(false);
             }
         }
 
