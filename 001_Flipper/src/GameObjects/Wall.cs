@@ -208,6 +208,15 @@ namespace Flipper.GameObjects
             Actor.ReplaceShape(vertexList, 0f);
 
             VertexList = vertexList;
+
+            // Slopes are triangles whose first two vertices run along the walkable diagonal.
+            if (vertexList.Count == 3)
+            {
+                Vector2 direction = vertexList[1] - vertexList[0];
+                direction.Normalize();
+                MovementDirection = direction;
+                Angle = (float)Math.Atan(MovementDirection.Y / MovementDirection.X);
+            }
         }
 
         #region IGameComponent Members
