@@ -11,7 +11,7 @@ namespace Flipper.LevelLoading
         private int mIndex;
         private List<IGameObject> mObjects;
         public List<IGameObject> Objects { get { return mObjects; } }
-        private Color mTint = Color.Black;
+        private Color mTint = Color.White;
         private float mSpeedFactor = 1;
         public float SpeedFactor { get { return mSpeedFactor; } }
 
