@@ -71,8 +71,8 @@ namespace Flipper
         {
             mDevice = StorageDevice.EndShowSelector(result);
 
-            // With no device or a disconnected one, nothing is loaded and SavedProgress stays
-            // null, which Save and the other progress readers would then dereference.
+            // With no device or a disconnected one, nothing is loaded and progress starts from
+            // the initial values in memory only.
             if (mDevice != null && mDevice.IsConnected)
             {
                 IAsyncResult containerResult = mDevice.BeginOpenContainer(ProgressFolder, null, null);
@@ -81,6 +81,10 @@ namespace Flipper
                 containerResult.AsyncWaitHandle.WaitOne();
 
                 GotContainerForLoad(containerResult);
+            }
+            else
+            {
+                SetInitialProgress();
             }
         }
 
@@ -102,8 +106,8 @@ namespace Flipper
                     try
                     {
                         // Open a file for reading
-                        Stream stream = container.OpenFile(ProgressFileName, FileMode.Open);
-
+                        using (Stream stream = container.OpenFile(ProgressFileName, FileMode.Open))
+                        {
                         // Read the data from the file
                         XmlSerializer serializer = new XmlSerializer(typeof(SaveGameData));
                         // If the stream cannot be read or deserialized, the catch deletes the file
@@ -111,6 +115,7 @@ namespace Flipper
                         // startup.
                         SavedProgress = (SaveGameData)serializer.Deserialize(stream);
                         stream.Close();
+                        }
                     }
                     catch (Exception)
                     {
@@ -132,12 +137,13 @@ namespace Flipper
                     try
                     {
                         // Open a file for reading
-                        Stream stream = container.OpenFile(SettingsFileName, FileMode.Open);
-
+                        using (Stream stream = container.OpenFile(SettingsFileName, FileMode.Open))
+                        {
                         // Read the data from the file
                         XmlSerializer serializer = new XmlSerializer(typeof(SettingsSaveData));
                         SavedSettings = (SettingsSaveData)serializer.Deserialize(stream);
                         stream.Close();
+                        }
                     }
                     catch (Exception)
                     {
