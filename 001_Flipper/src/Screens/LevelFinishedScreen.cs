@@ -217,7 +217,7 @@ namespace Flipper.Screens
 		}
         protected override Rectangle GetMenuEntryHitBounds(IMenuEntry entry)
         {
-            return new Rectangle((int)(entry.Position.X + OffsetY),
+            return new Rectangle((int)(entry.Position.X),
                     (int)(entry.Position.Y - 10 + OffsetY),
                     (int)(entry.GetWidth(this) * MenuRatio.X),
                     entry.GetHeight(this) + 20);
