@@ -114,9 +114,9 @@ namespace Flipper.Screens
             GraphicsDevice graphics = this.ScreenManager.GraphicsDevice;
             SpriteBatch spriteBatch = this.ScreenManager.SpriteBatch;
             SpriteFont font = this.ScreenManager.Font;
-            // BackToFront sorting with every layer depth at 0 leaves the order among these draws
-            // unspecified, and the resolution matrix maps virtual coordinates to the window.
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, null, null, null, null, UnleashedEngine2D.ScreenManager.UeScreenManager.ResolutionTransformation);
+            // Deferred sorting draws in call order, and the resolution matrix maps virtual
+            // coordinates to the window.
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, UnleashedEngine2D.ScreenManager.UeScreenManager.ResolutionTransformation);
             spriteBatch.Draw(mBackgroundTexture, Vector2.UnitY * MenuScreen.OffsetY, null, Color.White, 0.0F, Vector2.Zero, MenuScreen.MenuRatio, SpriteEffects.None, 0.0F);           
 
             for (int entryIndex = 0; entryIndex < menuEntries.Count; ++entryIndex)
