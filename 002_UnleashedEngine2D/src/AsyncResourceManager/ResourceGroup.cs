@@ -330,7 +330,7 @@ namespace AsyncResourceManager
         /// </summary>
         public void Dispose()
         {
-            // Dispose clears names and children but does not unload this group's ContentManager.
+            // Dispose clears names and children and disposes this group's ContentManager.
             if (mDisposed)
             {
                 Console.WriteLine("Called Dispose method on an object already disposed");
@@ -341,6 +341,9 @@ namespace AsyncResourceManager
 
             if(mChilds != null)
                 mChilds.Dispose();
+
+            if(mContent != null)
+                mContent.Dispose();
 
             mDisposed = true;
             mLoaded = false;
