@@ -203,7 +203,19 @@ namespace AsyncResourceManager
 
         public void Clear()
         {
-            mGroups.Clear();
+            var flag = false;
+            try
+            {
+                Monitor.Enter(mLock, ref flag);
+                mGroups.Clear();
+            }
+            finally
+            {
+                if (flag)
+                {
+                    Monitor.Exit(mLock);
+                }
+            }
         }
 
         public bool Contains(KeyValuePair<int, ResourceGroup> item)
