@@ -41,13 +41,23 @@ namespace AsyncResourceManager
 			while (!mStop) {
                
                 // Load request (add)
-				while (mRequestQueue.Count > 0) {
-					mResourceGroupRoot.LoadGroup (mRequestQueue.Dequeue ());
+				while (true) {
+					string loadId;
+					lock (mRequestQueue) {
+						if (mRequestQueue.Count == 0) break;
+						loadId = mRequestQueue.Dequeue ();
+					}
+					mResourceGroupRoot.LoadGroup (loadId);
 				}
 
 				// Unload request (remove)
-				while (mUnloadRequestQueue.Count > 0) {
-					mResourceGroupRoot.UnloadGroup (mUnloadRequestQueue.Dequeue ());
+				while (true) {
+					string unloadId;
+					lock (mUnloadRequestQueue) {
+						if (mUnloadRequestQueue.Count == 0) break;
+						unloadId = mUnloadRequestQueue.Dequeue ();
+					}
+					mResourceGroupRoot.UnloadGroup (unloadId);
 				}
 				// Dummy load asynchronous start!!
 				if (mDoDummy) {
@@ -64,12 +74,16 @@ namespace AsyncResourceManager
 
 		// Request a Resource Group Load
 		public void LoadRequest(string id) {
-			mRequestQueue.Enqueue (id);
+			lock (mRequestQueue) {
+				mRequestQueue.Enqueue (id);
+			}
 		}
 
 		//Request to unload a ResourceGroup
 		public void UnloadRequest(string id) {
-			mUnloadRequestQueue.Enqueue (id);
+			lock (mUnloadRequestQueue) {
+				mUnloadRequestQueue.Enqueue (id);
+			}
 		}
 
 		// Add the root of a the tree which could contain many 
