@@ -44,9 +44,8 @@ namespace UnleashedEngine2D.Cameras
 
         public void SetViewMatrix(ref Matrix viewMatrix)
         {
-            // Taking the position from the view's translation gives the camera position only when
-            // the view has no rotation.
-            this.mPosition = viewMatrix.Translation;
+            // The camera position is the translation of the inverse of the view matrix.
+            this.mPosition = Matrix.Invert(viewMatrix).Translation;
             this.view = viewMatrix;
         }
 
