@@ -67,8 +67,10 @@ namespace UnleashedEngine2D.Cameras
             return 1.0f - MathHelper.Min(zoomLevel, Ue2DObject.MaxZoomLevel) / Ue2DObject.MaxZoomLevel;
         }
 
-        public virtual void Update(GameTime gameTime)
+        public override void Update(GameTime gameTime)
         {
+            base.Update(gameTime);
+
             // The visible size is only recomputed when Z changes. mLastPositionZ records the Z
             // that was last applied.
             if(Position.Z != mLastPositionZ)
