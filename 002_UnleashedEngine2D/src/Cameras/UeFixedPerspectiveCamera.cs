@@ -16,6 +16,7 @@ namespace UnleashedEngine2D.Cameras
 
             // Bounds are measured at the near plane. nearClip and farClip must be positive with
             // nearClip < farClip, or XNA throws ArgumentOutOfRangeException.
+            Position = position;
             Matrix.CreatePerspectiveOffCenter(xMin, xMax, yMin, yMax, nearClip, farClip, out projection);
             view = Matrix.CreateLookAt(position, look, Vector3.Up);
         }
