@@ -25,8 +25,8 @@ namespace Flipper.Tests.Engine
             {
                 SpriteSheet sheet = UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("Smoke");
                 UeAnimatedSprite sprite = UeAnimatedSprite.CreateSpriteSheet(sheet, false);
-                bool ended = false;
-                sprite.OnAnimationEnded += delegate { ended = true; };
+                int ended = 0;
+                sprite.OnAnimationEnded += delegate { ended++; };
                 var frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(1000 / sheet.FrameRate + 1));
                 var shown = new List<int>();
 
@@ -43,7 +43,8 @@ namespace Flipper.Tests.Engine
                 Assert.Equal(sheet.SourceRectangle(0).Width, sprite.Width);
                 Assert.Equal(last, shown[last - 1]);
                 Assert.Equal(last, shown[last + 1]);
-                Assert.True(ended);
+                // Raised once, not again on each later draw of the last frame.
+                Assert.Equal(1, ended);
             });
         }
 

@@ -53,8 +53,8 @@ namespace UnleashedEngine2D.GameScene.Scene2D
             elapsedMilliseconds += gameTime.ElapsedGameTime.Milliseconds;
 
             // A non-looping animation keeps advancing until it reaches its last index. The next
-            // draw then fires OnAnimationEnded and resets mPreviousIndex, so the event repeats on
-            // every draw while the sprite stays on the last frame.
+            // draw then fires OnAnimationEnded and sets mPreviousIndex to that index, so the event
+            // fires once while the sprite stays on the last frame.
             if (mLoopable || (mActualIndex >= mPreviousIndex && mActualIndex != mRectangles.Length - 1))
             {
                 //if there's another index in the animation.
@@ -70,9 +70,10 @@ namespace UnleashedEngine2D.GameScene.Scene2D
             }
             else //call OnAnimationEnd Handler
             {
-                mPreviousIndex = -1;
+                var justEnded = mPreviousIndex != mActualIndex;
+                mPreviousIndex = mActualIndex;
                 elapsedMilliseconds = 0;
-                if (OnAnimationEnded != null)
+                if (justEnded && OnAnimationEnded != null)
                     OnAnimationEnded(this, null);
             }
         }
