@@ -121,9 +121,9 @@ namespace UnleashedEngine2D.GameScene.Scene2D
         {
             if (mUvs.HasValue)
             {
-                // Width and Height already include scale, so with a region the pivot is half the
-                // scaled size, while without one it is half the unscaled texture.
-                Pivot = new Vector2(Width * 0.5f, Height * 0.5f);
+                // The pivot is applied in source coordinates, so with a region it is half the
+                // unscaled region, while without one it is half the unscaled texture.
+                Pivot = new Vector2(mUvs.Value.Width * 0.5f, mUvs.Value.Height * 0.5f);
             }
             else
             {
