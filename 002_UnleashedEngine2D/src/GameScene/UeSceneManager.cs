@@ -146,6 +146,8 @@ namespace UnleashedEngine2D.GameScene
             mActualPlane = plane;
 
             plane.PhysicsSystem.DebugDraw = mEnabledPhysicsDiagnostics;
+            plane.PhysicsSystem.SetCCD(mCCDEnabled);
+            plane.PhysicsSystem.SetGravity(mGravity);
 
 
             return plane;
@@ -190,7 +192,7 @@ namespace UnleashedEngine2D.GameScene
             for (int i = 0; i < mPlanes.Count; i++) {
                 mGraphicsDevice.SetRenderTarget(mPlanesTextures[i]);
                 UePlane p = mPlanes[i];
-                mGraphicsDevice.Clear(Color.White);          
+                mGraphicsDevice.Clear(Color.Transparent);          
                 p.Draw(gameTime);
             }
             mGraphicsDevice.SetRenderTarget(renderTarget); ;
