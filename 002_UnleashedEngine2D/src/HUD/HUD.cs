@@ -175,6 +175,7 @@ namespace UnleashedEngine2D.HUD
         {
             graphicsDevice = UnleashedEngine.Instance.GetGraphicsDevice();
             font = UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteFont>("gameFont");
+            _consoleFont = font;
 
             // Seeds every debug line so that it exists before its property is first set. A null
             // gravity shows as "Gravity: ", because concatenating null adds nothing.
@@ -492,7 +493,7 @@ namespace UnleashedEngine2D.HUD
             {
                 spriteBatch.DrawString(font,
                                        str,
-                                       topRightPos,
+                                       new Vector2(topRightPos.X - font.MeasureString(str).X, topRightPos.Y),
                                        Color.White,
                                        0,
                                        new Vector2(0, 0),
