@@ -31,10 +31,11 @@ namespace UnleashedEngine2D.Helpers.Debug
                 VertexArrays[count] = new VertexPositionNormalTexture[mesh.MeshParts.Count][];
                 for (int i = 0; i < mesh.MeshParts.Count; i++)
                 {
-                    // Each part buffer is read with the summed vertex count of the whole mesh, so
-                    // the part must hold at least that many vertices.
-                    VertexArrays[count][i] = new VertexPositionNormalTexture[vertexCount];
-                    mesh.MeshParts[i].VertexBuffer.GetData(VertexArrays[count][i]);
+                    // Each part reads only its own vertices, starting at its offset in the buffer.
+                    ModelMeshPart part = mesh.MeshParts[i];
+                    int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
+                    VertexArrays[count][i] = new VertexPositionNormalTexture[part.NumVertices];
+                    part.VertexBuffer.GetData(part.VertexOffset * stride, VertexArrays[count][i], 0, part.NumVertices, stride);
                 }
 
                 count = count + 1;
