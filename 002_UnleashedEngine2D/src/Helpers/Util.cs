@@ -54,6 +54,10 @@ namespace UnleashedEngine2D.Helpers
                 // causes Acos to return NaN so we need to keep the range of dot between -1 and 1.
                 dot = -1;
             }
+            else if (dot > 1)
+            {
+                dot = 1;
+            }
 
             angle = (float)Math.Acos((double)dot);
 
