@@ -43,6 +43,7 @@ namespace UnleashedEngine2D.Logging
             StreamWriter fileWriter = new StreamWriter(writer);
             // Writing a StringWriter writes its ToString(), which is every entry buffered so far.
             fileWriter.Write(logBuffer);
+            fileWriter.Flush();
         }
 
         /// <summary>
