@@ -149,6 +149,12 @@ namespace FarseerPhysics.Dynamics.Contacts
             FixtureB = fixtureB;
         }
 
+        /// <summary>True while the two fixtures' bounding boxes overlap.</summary>
+        public bool IsTouching()
+        {
+            return AABB.TestOverlap(FixtureA.AABB, FixtureB.AABB);
+        }
+
         /// <summary>
         /// Normal from A's box toward B's along the axis of least overlap; both points are the centre
         /// of the overlap (metres).

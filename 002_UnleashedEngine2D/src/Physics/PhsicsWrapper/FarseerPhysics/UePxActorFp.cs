@@ -203,11 +203,11 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 												UePxPhysicsSystemFp.ConvertPixelsToMeters(vextex.Y)));
 			}
 
-			// Each segment runs from point i back to point i-1, so a list of N points gives N-1
+			// Each segment runs from point i-1 to point i, so a list of N points gives N-1
 			// edges. Fewer than two points gives a body with no fixtures.
 			for(int i = 1; i < ueVertices.Count; i++)
 			{
-				EdgeShape edge = new EdgeShape(ueVertices[i], ueVertices[i - 1]);
+				EdgeShape edge = new EdgeShape(ueVertices[i - 1], ueVertices[i]);
 
 				// The neighbouring vertices (ghost vertices) let Farseer smooth contacts across
 				// the joints between segments. The first edge has no Vertex0 and the last has no
@@ -348,12 +348,23 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 
 		public override void ReplaceShape(float radius, float mass, Vector2 offset)
 		{
-			// This only changes each existing fixture's shape radius. The mass and offset
-			// arguments are not used here.
-			foreach (UePxShape shape in mShapes)
+			// The tracked fixtures are replaced by one circle with the given radius, mass and
+			// offset.
+			foreach (UePxShape oldShape in mShapes)
 			{
-				((UePxShapeFp)shape).Fixture.Shape.Radius = UePxPhysicsSystemFp.ConvertPixelsToMeters(radius);
+				mBody.DestroyFixture(((UePxShapeFp)oldShape).Fixture);
 			}
+
+			mShapes.Clear();
+
+			Fixture fixture = FixtureFactory.AttachCircle(UePxPhysicsSystemFp.ConvertPixelsToMeters(radius),
+														  mass,
+														  mBody,
+														  UePxPhysicsSystemFp.ConvertPixelsToMeters(offset));
+
+			UePxShapeFp shape = new UePxShapeFp(this, fixture);
+			InitShapeCollision(shape, true);
+			mShapes.Add(shape);
 		}
 
 		/// <summary>
@@ -477,7 +488,7 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 		{
 			int numContactingActors = 0;
 
-			// The loop returns true on the first contact whose two shapes are both registered and
+			// The loop returns true on the first touching contact whose two shapes are both registered and
 			// both have collision enabled. Otherwise the result is false.
 			if(mBody.ContactList != null)
 			{
@@ -486,7 +497,7 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
 					UePxShape shapeA = UnleashedEngine.Instance.GetSceneManager().ActualPlane.PhysicsSystem.GetShape(contact.Contact.FixtureA.Shape);
 					UePxShape shapeB = UnleashedEngine.Instance.GetSceneManager().ActualPlane.PhysicsSystem.GetShape(contact.Contact.FixtureB.Shape);
 
-					if(shapeA != null && shapeB != null && shapeA.CollisionEnabled && shapeB.CollisionEnabled)
+					if(contact.Contact.IsTouching() && shapeA != null && shapeB != null && shapeA.CollisionEnabled && shapeB.CollisionEnabled)
 					{
 						return true;
 					}
