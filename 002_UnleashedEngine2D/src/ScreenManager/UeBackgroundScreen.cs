@@ -131,11 +131,20 @@ namespace UnleashedEngine2D.ScreenManager
 
         public override void Deserialize(System.IO.Stream stream, bool insideActivationDeserialize)
         {
-            var reader = new System.IO.StreamReader(stream);
+            var reader = new System.IO.StreamReader(new System.IO.MemoryStream(ReadLineBytes(stream)));
 
             mTextureName = reader.ReadLine();
 
             base.Deserialize(stream, insideActivationDeserialize);
+        }
+
+        private static byte[] ReadLineBytes(System.IO.Stream stream)
+        {
+            var bytes = new System.IO.MemoryStream();
+            int b;
+            while ((b = stream.ReadByte()) != -1 && b != '\n')
+                bytes.WriteByte((byte)b);
+            return bytes.ToArray();
         }
     }
 
