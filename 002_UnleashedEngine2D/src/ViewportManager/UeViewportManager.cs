@@ -146,13 +146,22 @@ namespace UnleashedEngine2D.ViewportManager
         }
 
         /// <summary>
-        /// Only the stored dimensions change; the grid arrays keep their old size, so later loops
-        /// can read past them if the new values are larger.
+        /// The stored dimensions change and the grid arrays grow to fit them when the new values
+        /// are larger; existing cells keep their viewports.
         /// </summary>
         public void SetDimensions(int x_slots, int y_slots)
         {
             mXDimension = x_slots;
             mYDimension = y_slots;
+            if (mYDimension > mViewportGrid.Length)
+                Array.Resize(ref mViewportGrid, mYDimension);
+            for (int y = 0; y < mViewportGrid.Length; y++)
+            {
+                if (mViewportGrid[y] == null)
+                    mViewportGrid[y] = new UeVirtualViewport[mXDimension];
+                else if (mXDimension > mViewportGrid[y].Length)
+                    Array.Resize(ref mViewportGrid[y], mXDimension);
+            }
             RearrangeViewportsInGrid();
         }
 
