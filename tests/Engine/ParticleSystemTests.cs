@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
+using Flipper.LevelLoading;
 using Flipper.GameObjects.ParticleSystems;
 using Microsoft.Xna.Framework;
 using UnleashedEngine2D.GameScene.Scene2D.Particles;
@@ -50,6 +53,26 @@ namespace Flipper.Tests.Engine
                 jump.AddParticles(Vector2.Zero);
                 Assert.Equal(4, jump.Live.Length);
                 jump.Destroy();
+            });
+        }
+
+        [Fact]
+        public void ALevelEmitterWithABirthRateOfZeroDrawsWithoutThrowing()
+        {
+            mGame.Do(() =>
+            {
+                foreach (string file in new[] { "FlipRunner.xml", "CatJump.xml", "GirlWalk.xml" })
+                {
+                    foreach (XElement element in XDocument.Load(Path.Combine("Content", "Levels", file)).Descendants("Object")
+                        .Where(o => o.Attribute("birthRate") != null))
+                    {
+                        element.SetAttributeValue("birthRate", "0");
+                        var emitter = (ParticleEmitterGameObject)LevelLoader.InstantiateObjectFromXmlElement(element);
+                        emitter.Draw(Step(0.1), null);
+                        emitter.Draw(Step(0.1), null);
+                        emitter.Destroy();
+                    }
+                }
             });
         }
 

@@ -82,8 +82,8 @@ namespace Flipper.GameObjects.ParticleSystems
             }
             minNumParticles = 1;
             maxNumParticles = 1;
-            // A birthRate of zero gives an infinite interval in float arithmetic.
-            // TimeSpan.FromSeconds then throws the first time a puff is scheduled.
+            // A birthRate of zero gives an infinite interval in float arithmetic, and Draw then
+            // schedules no puff.
             mTimeBetweenPuffs = 1.0f / birthRate;
             minRotationSpeed = 0;
             maxRotationSpeed = 0;
@@ -128,7 +128,7 @@ namespace Flipper.GameObjects.ParticleSystems
             // Spawning is driven from Draw, so the birth rate follows frames that are drawn, not
             // fixed updates.
             mTimeTillTrailPuff -= gameTime.ElapsedGameTime;
-            if (mTimeTillTrailPuff < TimeSpan.Zero)
+            if (!float.IsInfinity(mTimeBetweenPuffs) && mTimeTillTrailPuff < TimeSpan.Zero)
             {
                 // Each puff places 10 particles, so the real rate is about 10 times birthRate,
                 // roughly 600 a second at the default of 60. Each puff adds at most one burst

@@ -93,7 +93,7 @@ namespace Flipper.GameObjects.ParticleSystems
             this.fixedAngle = 0.0f;
 
             // Puff interval in seconds, e.g. birthRate 10 gives 0.1 s; a zero birthRate yields
-            // infinity and TimeSpan.FromSeconds then throws in Draw.
+            // infinity and Draw then emits nothing.
             mTimeBetweenPuffs = 1 / birthRate;
 
             this.minRotationSpeed = 0.0f;
@@ -140,7 +140,7 @@ namespace Flipper.GameObjects.ParticleSystems
             // Spawning is timed from Draw, so puffs stop whenever the emitter is not drawn.
             mTimeTillTrailPuff -= gameTime.ElapsedGameTime;
 
-            if(mTimeTillTrailPuff < TimeSpan.Zero)
+            if(!float.IsInfinity(mTimeBetweenPuffs) && mTimeTillTrailPuff < TimeSpan.Zero)
             {
 
                 // Ten splashes per puff, each at a random x offset within plus or minus halfLength

@@ -135,7 +135,7 @@ namespace Flipper.GameObjects.ParticleSystems
             // timer starts at zero, so the first burst comes on the first drawn frame.
             mTimeTillTrailPuff -= gameTime.ElapsedGameTime;
 
-            if (mTimeTillTrailPuff < TimeSpan.Zero)
+            if (!float.IsInfinity(mTimeBetweenPuffs) && mTimeTillTrailPuff < TimeSpan.Zero)
             {
                 for (int i = 0; i < 10; i++)
                 {

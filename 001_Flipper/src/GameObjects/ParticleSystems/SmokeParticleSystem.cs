@@ -121,8 +121,7 @@ namespace Flipper.GameObjects.ParticleSystems
             minNumParticles = 1;
             maxNumParticles = 1;
             // With the default birthRate of 10 this gives 0.1 s between puffs. A birthRate of 0
-            // gives infinity, and TimeSpan.FromSeconds throws on that when the timer reloads in
-            // Draw.
+            // gives infinity, and Draw then emits nothing.
             mTimeBetweenPuffs = (1.0f / birthRate);
             minRotationSpeed = -MathHelper.PiOver4;
             maxRotationSpeed = MathHelper.PiOver4;
@@ -210,7 +209,7 @@ namespace Flipper.GameObjects.ParticleSystems
             // Emission runs inside Draw, so puffs are spawned only while the emitter is being
             // drawn.
             mTimeTillTrailPuff -= gameTime.ElapsedGameTime;
-            if (mTimeTillTrailPuff < TimeSpan.Zero)
+            if (!float.IsInfinity(mTimeBetweenPuffs) && mTimeTillTrailPuff < TimeSpan.Zero)
             {
                 AddParticles(Vector2.Zero);
                 mTimeTillTrailPuff = TimeSpan.FromSeconds(mTimeBetweenPuffs);
