@@ -348,14 +348,20 @@ namespace Flipper.GameObjects.Enemies
         /// <param name="layer">New layer.</param>
         public override void SetLayer(UeLayer2D layer)
         {
-            // The layer passed in is ignored; bullets take the cannon's current Layer.
             foreach (Bullet _bullet in mBullets)
             {
                 if (_bullet != null)
                 {
-                    _bullet.Layer = Layer;
+                    _bullet.Layer = layer;
                 }
             }
+
+            mCannonFireAnimation.Layer = layer;
+            if (mCannonFireEndAnimation != null)
+            {
+                mCannonFireEndAnimation.Layer = layer;
+            }
+            mCannonIdleAnimation.Layer = layer;
         }
 
         /// <summary>

@@ -400,8 +400,12 @@ namespace Flipper.GameObjects.Enemies
             {
                 if (bullet != null)
 
-                    bullet.Layer = Layer;
+                    bullet.Layer = layer;
             }
+
+            mExplosionPlantFireAnimation.Layer = layer;
+            mExplosionPlantFireEndAnimation.Layer = layer;
+            mExplosionPlantIdleAnimation.Layer = layer;
         }
 
         #endregion
