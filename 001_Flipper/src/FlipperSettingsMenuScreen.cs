@@ -236,9 +236,8 @@ namespace Flipper
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
 
-            // Back-to-front sorting with all layer depths at 0, and the overlay is drawn last over
-            // the entries.
-            spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, null, null, null, null, UeScreenManager.ResolutionTransformation);
+            // Deferred sorting draws in call order, so the overlay is drawn last over the entries.
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, UeScreenManager.ResolutionTransformation);
 
             // Draw the background.
             if (mBackground != null)
