@@ -234,18 +234,9 @@ namespace Flipper.GameObjects
                 mCollider.Destroy();
             }
 
-            int width = 0;
-            int height = 0;
-            if (mHorizontal)
-            {
-                width = mWidth * mElementWidth;
-                height = mHeight * mElementHeight;
-            }
-            else
-            {
-                width = mWidth * mElementWidth;
-                height = mHeight * mElementHeight;
-            }
+            // The element sizes are already swapped for horizontal beams, so one rule fits both.
+            int width = mWidth * mElementWidth;
+            int height = mHeight * mElementHeight;
             // The collider is centred on the grid: start marker plus half the total size. It spans
             // all tiles, so one contact covers the whole beam.
             mCollider = new GravityBeamCollider(this, mStartMarker.Position + new Vector2(width * 0.5f, height * 0.5f),
