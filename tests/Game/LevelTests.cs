@@ -1,12 +1,16 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using Flipper.GameObjects;
 using Flipper.GameObjects.Characters;
 using Flipper.LevelLoading;
 using Flipper.Screens;
+using Microsoft.Xna.Framework;
 using UnleashedEngine2D;
+using UnleashedEngine2D.Components;
 using UnleashedEngine2D.ScreenManager;
 using Xunit;
 
@@ -85,6 +89,36 @@ namespace Flipper.Tests.Game
                 Assert.False(GameManager.Instance.IsGameOver);
                 Assert.Equal(logged + 1, SaveManager.Instance.ExecutionLog.LevelData[0].NumberOfDeaths);
                 Assert.Equal("Spike", SaveManager.Instance.ExecutionLog.LevelData[0].Deaths.Last().Killer);
+            });
+            LevelFlow.LeaveToMainMenu(mGame);
+        }
+
+        [Fact]
+        public void ASpeedFieldHoldsItsSpeedOverAllItsTilesAndResetsItOnceLeft()
+        {
+            FlipperChar runner = StartFirstLevel();
+            Rectangle tile = Rectangle.Empty;
+            IGameObject field = mGame.Get(() =>
+            {
+                // Four tiles in a row on the runner's way, loaded as a level file gives them.
+                tile = UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>("DirectionFieldRight").SourceRectangle(0);
+                tile.Location = new Point(runner.BoundingBox.Right + 100, (int)runner.Position.Y - tile.Height / 2);
+                return LevelLoader.InstantiateObjectFromXmlElement(XElement.Parse("<Object type=\"DirectionField\" startMarkerPosition=\"" + tile.X + ";" + tile.Y
+                    + "\" endMarkerPosition=\"" + (tile.X + 4 * tile.Width) + ";" + tile.Bottom + "\" resourceName=\"DirectionFieldRight\" speedMultiplier=\"1.5;1\" />"));
+            });
+
+            // Past the first tile, and not yet past the last.
+            Assert.True(mGame.WaitUntil(() => runner.BoundingBox.Left > tile.Right + 10, 10));
+            mGame.Do(() =>
+            {
+                Assert.True(runner.BoundingBox.Right < tile.X + 4 * tile.Width);
+                Assert.Equal(new Vector2(1.5f, 1), runner.SpeedMultiplier);
+            });
+            Assert.True(mGame.WaitUntil(() => runner.BoundingBox.Left > tile.X + 4 * tile.Width + 10, 10));
+            mGame.Do(() =>
+            {
+                Assert.Equal(Vector2.One, runner.SpeedMultiplier);
+                field.Destroy();
             });
             LevelFlow.LeaveToMainMenu(mGame);
         }

@@ -83,6 +83,7 @@ namespace Flipper.GameObjects
             mResourceName = resourceName;
             mWidth = 1;
             mHeight = 1;
+            mElements[0].Field = mElements;
             if (startMarkerPosition != null)
             {
                 RecalculateDirection();
@@ -137,6 +138,7 @@ namespace Flipper.GameObjects
                             UnleashedEngine.Instance.GetResourceManager().GetResource<SpriteSheet>(mResourceName), mSpeedMultiplier);
                     }
                     element.Layer = layer;
+                    element.Field = mElements;
                     mElements.Add(element);
                 }
             }
@@ -325,6 +327,9 @@ namespace Flipper.GameObjects
         private bool mGravityUp;
         private bool mUseGravity;
 
+        /// <summary>The field's tiles, this one included.</summary>
+        internal List<DirectionFieldElement> Field;
+
         public DirectionFieldElement(Vector2 position, SpriteSheet resourceName, Vector2 speedMultiplier)
             : base(position, resourceName, true, null, null, 0, Vector2.Zero, ActorType.Static)
         {
@@ -376,9 +381,15 @@ namespace Flipper.GameObjects
 
             // When contact ends, the change applied on entry is undone: gravity is inverted again
             // or speed is reset to one. mActivated makes sure each entry is undone exactly once.
+            // While another tile of the field is still touched, it takes the entry over instead.
             if (mActivated && !Actor.IsColliding())
             {
-                if (mUseGravity)
+                var nextTile = Field.Find(element => element.Actor.IsColliding());
+                if (nextTile != null)
+                {
+                    nextTile.mActivated = true;
+                }
+                else if (mUseGravity)
                 {
                     GameManager.Instance.InvertGravity();
                 }
