@@ -94,6 +94,27 @@ namespace Flipper.Tests.Game
         }
 
         [Fact]
+        public void ASpikeyWallResetAfterAFlipPutsItsSpikeBackUpright()
+        {
+            StartFirstLevel();
+            mGame.Do(() =>
+            {
+                SpikeyWall wall = LevelFlow.Level.Layers.SelectMany(layer => layer.Objects).OfType<SpikeyWall>().First();
+                var spike = (CollidableGameObject)typeof(SpikeyWall).GetField("spike", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wall);
+                wall.Reset();
+                Vector2 upright = spike.Position;
+
+                // One flip cycle (1.4 s) while the player lives turns the spike under the wall.
+                wall.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1.5)));
+                Assert.NotEqual(upright, spike.Position);
+                wall.Reset();
+                Assert.Equal(upright, spike.Position);
+                Assert.Equal(wall.Orientation, spike.Orientation);
+            });
+            LevelFlow.LeaveToMainMenu(mGame);
+        }
+
+        [Fact]
         public void ASpeedFieldHoldsItsSpeedOverAllItsTilesAndResetsItOnceLeft()
         {
             FlipperChar runner = StartFirstLevel();

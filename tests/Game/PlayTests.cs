@@ -40,14 +40,16 @@ namespace Flipper.Tests.Game
             }, 30));
         }
 
-        public static Vector2 SpawnPoint
+        public static Level Level
         {
             get
             {
-                return ((Level)typeof(FlipperGameScreen).GetField("mCurrentLevel", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .GetValue(GameManager.Instance.CurrentGamePlayScreen)).SpawnPoint;
+                return (Level)typeof(FlipperGameScreen).GetField("mCurrentLevel", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(GameManager.Instance.CurrentGamePlayScreen);
             }
         }
+
+        public static Vector2 SpawnPoint { get { return Level.SpawnPoint; } }
 
         public static void LeaveToMainMenu(GameFixture game)
         {

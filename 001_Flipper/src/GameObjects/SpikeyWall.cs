@@ -301,11 +301,11 @@ namespace Flipper.GameObjects
 
 			mActualSpikeOrientation = 0f;
 
-			CorrectSpikeyPosition();
-
 			// Restores the offset to its negative starting sign, since flips may have left it
-			// positive.
+			// positive, before the spike is placed from it.
 			mSpikeVerticalOffset = -Math.Abs(mSpikeVerticalOffset);
+
+			CorrectSpikeyPosition();
 			mChangeTime = TimeSpan.FromMilliseconds(jiteringTotalTime);
 		}
 
