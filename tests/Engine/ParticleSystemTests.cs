@@ -77,6 +77,19 @@ namespace Flipper.Tests.Engine
         }
 
         [Fact]
+        public void RainLoadedFromItsLevelElementKeepsItsHalfLength()
+        {
+            mGame.Do(() =>
+            {
+                XElement element = XDocument.Load(Path.Combine("Content", "Levels", "CatJump.xml")).Descendants("Object")
+                    .First(o => o.Attribute("type").Value == "RainParticleSystem");
+                var rain = (RainParticleSystem)LevelLoader.InstantiateObjectFromXmlElement(element);
+                Assert.Equal(element.Attribute("halfLength").Value, rain.ExportProperties()["halfLength"]);
+                rain.Destroy();
+            });
+        }
+
+        [Fact]
         public void EmissionStopsWhenThePoolIsUsedUp()
         {
             mGame.Do(() =>

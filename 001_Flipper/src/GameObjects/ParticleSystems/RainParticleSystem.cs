@@ -67,12 +67,11 @@ namespace Flipper.GameObjects.ParticleSystems
             isAnimationLoopable = true;
             fadeWithLife = false;
 
-            mHalfLength = 300f;
-
             textureFilename = new[] {"RainDrop"};
 
             if (!mAlreadyInitialized)
             {
+                mHalfLength = 300f;
                 minInitialSpeed = 50f;
                 maxInitialSpeed = 70f;
                 minAcceleration = 20f;
