@@ -18,15 +18,16 @@ namespace Flipper.GameObjects
     public class Spike : CollidableGameObject
     {
         private static Random Randomizer = new Random();
+        private static int Variant;
 
         private string mTextureResourceName;
 
         /// <summary>
-        /// Randomizer.Next(1, 5) gives a variant from 1 to 4, and it is drawn twice, so the texture
-        /// drawn and the collider shape can come from different variants.
+        /// Randomizer.Next(1, 5) gives a variant from 1 to 4, drawn once, so the texture drawn and
+        /// the collider shape come from the same variant.
         /// </summary>
         public Spike(Vector2 position, string textureResourceName)
-            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureResourceName + Randomizer.Next(1, 5)), GenerateVertexList(textureResourceName + Randomizer.Next(1, 5)), 0f, ActorType.Static, true)
+            : base(position, UnleashedEngine.Instance.GetResourceManager().GetResource<Texture2D>(textureResourceName + (Variant = Randomizer.Next(1, 5))), GenerateVertexList(textureResourceName + Variant), 0f, ActorType.Static, true)
         {
             mTextureResourceName = textureResourceName;
             base.Actor.OnCollision += OnCollision;
