@@ -519,9 +519,12 @@ namespace Flipper.Screens
         {
             base.ExitScreen();
 
-            // Exiting shows the mouse again, undoing the hide in the constructor. This call has no
-            // null check on the game, unlike the constructor.
-            UnleashedEngine.Instance.GetGame().IsMouseVisible = true;
+            // Exiting shows the mouse again, undoing the hide in the constructor, which has the
+            // same null check on the game.
+            if (UnleashedEngine.Instance.GetGame() != null)
+            {
+                UnleashedEngine.Instance.GetGame().IsMouseVisible = true;
+            }
 
             // The level is unloaded only outside the editor. Destroy needs mCurrentLevel to be
             // set.
