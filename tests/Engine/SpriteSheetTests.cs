@@ -49,6 +49,23 @@ namespace Flipper.Tests.Engine
         }
 
         [Fact]
+        public void ChangeEventsSeeTheNewVisibilityAndDrawOrder()
+        {
+            mGame.Do(() =>
+            {
+                var sprite = new UeSprite("waypointMarker");
+                bool visibleSeen = true;
+                float orderSeen = 0;
+                sprite.VisibleChanged += delegate { visibleSeen = sprite.Visible; };
+                sprite.DrawOrderChanged += delegate { orderSeen = sprite.DrawSortOrder; };
+                sprite.Visible = false;
+                sprite.DrawSortOrder = 0.5f;
+                Assert.False(visibleSeen);
+                Assert.Equal(0.5f, orderSeen);
+            });
+        }
+
+        [Fact]
         public void VerticalStripIsCutIntoFramesDownTheTexture()
         {
             mGame.Do(() =>

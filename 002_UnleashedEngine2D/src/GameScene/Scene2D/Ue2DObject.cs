@@ -153,11 +153,11 @@ namespace UnleashedEngine2D.GameScene.Scene2D
             get { return mDrawSortOrder; }
             set
             {
-                // Handlers run before the new value is stored, so inside them DrawSortOrder still
-                // reads the old value.
+                // The new value is stored before handlers run, so inside them DrawSortOrder
+                // reads it.
+                mDrawSortOrder = value;
                 if (DrawOrderChanged != null)
                     DrawOrderChanged(this, null);
-                mDrawSortOrder = value;
             }
         }
 
@@ -178,11 +178,11 @@ namespace UnleashedEngine2D.GameScene.Scene2D
             get { return mVisible; }
             set
             {
-                // As with DrawSortOrder, listeners see the old visibility, because the field is
-                // assigned after the event is raised.
+                // As with DrawSortOrder, listeners see the new visibility, because the field is
+                // assigned before the event is raised.
+                mVisible = value;
                 if (VisibleChanged != null)
                     VisibleChanged(this, null);
-                mVisible = value;
             }
         }
 
