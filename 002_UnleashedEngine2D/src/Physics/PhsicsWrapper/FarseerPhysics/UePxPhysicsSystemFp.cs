@@ -27,6 +27,7 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
         private KeyboardState mPreviousKbState = Keyboard.GetState();
         private UePxActor mRayCastLastActor;
         private float mRayCastMinFrac = float.MaxValue;
+        private RayCastResultEventArgs mRayCastNearestHit;
         private UePxActor mRayCastIgnoreActor;
 
         public Vector2 Gravity
@@ -89,13 +90,18 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
             // Resets the per-cast state before casting so nothing carries over from the last ray.
             this.mRayCastMinFrac = float.MaxValue;
             this.mRayCastLastActor = null;
+            this.mRayCastNearestHit = null;
             this.mRayCastIgnoreActor = ignoreActor;
 
-            // The user callback travels as the ray cast user data and is read back in Callback2.
             World.RayCast(
                 new RayCastCallback(Callback2),
                 ConvertPixelsToMeters(source), ConvertPixelsToMeters(destination),
                 callback);
+            // The user callback runs once, with the nearest hit that Callback2 kept.
+            if (callback != null && this.mRayCastNearestHit != null)
+            {
+                callback(this, this.mRayCastNearestHit);
+            }
         }
 
         public override UePxController AddWindController()
@@ -139,17 +145,18 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
             {
                 return -1f;
             }
-            this.mRayCastLastActor = nativeActor;
-            var callback = userdata as RayCastResultCallback;
-            if (callback != null)
+            // Fixtures come in no set order, so only a hit nearer than the ones before is kept.
+            if (fraction < this.mRayCastMinFrac)
             {
+                this.mRayCastMinFrac = fraction;
+                this.mRayCastLastActor = nativeActor;
                 // Point and normal go back to pixels; the fraction stays as given along the
                 // segment.
-                callback(this, new RayCastResultEventArgs(this.mRayCastLastActor, ConvertMetersToPixels(point), ConvertMetersToPixels(normal), fraction));
+                this.mRayCastNearestHit = new RayCastResultEventArgs(this.mRayCastLastActor, ConvertMetersToPixels(point), ConvertMetersToPixels(normal), fraction);
             }
-            // Returning 0 ends the cast at the first fixture reported, so the callback runs at
-            // most once per cast.
-            return 0f;
+            // Returning the fraction clips the ray there, so only nearer fixtures are reported
+            // after this one.
+            return fraction;
         }
 
         public override void Update(GameTime gameTime)
