@@ -47,6 +47,13 @@ namespace Flipper.Tests.Engine
                 Press(Keys.F1);
                 Assert.True(UnleashedEngine.Instance.GetInputEnabled());
                 physics.DebugDraw = debugDraw;
+
+                // A log past its 1000 lines is shown and hidden again.
+                for (int i = 0; i < 1000; i++)
+                    console.WriteLine("line " + i);
+                Press(Keys.F1);
+                Press(Keys.F1);
+                Assert.True(UnleashedEngine.Instance.GetInputEnabled());
             });
         }
     }

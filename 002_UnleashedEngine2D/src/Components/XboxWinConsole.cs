@@ -70,6 +70,7 @@ namespace UnleashedEngine2D.Components
 
         private KeyboardState currKey;
         private KeyboardState prevKey;
+        private GamePadState prevPad;
 
         private readonly Keys[] keys =
             {
@@ -281,18 +282,20 @@ namespace UnleashedEngine2D.Components
             currKey = Keyboard.GetState();
 
             GamePadState gamePadState = GamePad.GetState(PlayerIndex.One);
+            bool backAndStartWereDown = prevPad.IsButtonDown(Buttons.Back) && prevPad.IsButtonDown(Buttons.Start);
+            prevPad = gamePadState;
 
-            // F1 toggles only on the frame it is pressed, but Back plus Start toggles on every
-            // frame both are held.
+            // F1 toggles only on the frame it is pressed, and so does Back plus Start.
             if ((currKey.IsKeyDown(Keys.F1) && prevKey.IsKeyUp(Keys.F1)) ||
-                (gamePadState.IsButtonDown(Buttons.Back) && gamePadState.IsButtonDown(Buttons.Start)))
+                (gamePadState.IsButtonDown(Buttons.Back) && gamePadState.IsButtonDown(Buttons.Start) && !backAndStartWereDown))
             {
                 active = !active;
 
                 if (!active)
                 {
-                    // Only when the log is full, one entry is dropped on hide.
-                    if (log.Capacity == log.Count)
+                    // Only when the log is full, one entry is dropped on hide. Once it is used
+                    // as a ring (overflow), FillBuffer reads all 1000 slots, so none is dropped.
+                    if (log.Capacity == log.Count && !overflow)
                     {
                         log.RemoveAt(0);
                     }
