@@ -96,6 +96,14 @@ namespace Flipper.Tests.Physics
                 Assert.True(inside);
                 Assert.False(trigger.Actor.IsColliding());
                 Assert.Equal(new[] { UeCollisionEventType.AboutToCollide, UeCollisionEventType.Colliding, UeCollisionEventType.CollisionEnd }, events);
+
+                // Switching either off tells its listeners, which read the new value.
+                var seen = new List<bool>();
+                trigger.EnabledChanged += delegate { seen.Add(trigger.Enabled); };
+                node.EnabledChanged += delegate { seen.Add(node.Enabled); };
+                trigger.Enabled = false;
+                node.Enabled = false;
+                Assert.Equal(new[] { false, false }, seen);
                 node.Dispose();
                 trigger.Actor.Dispose();
                 trigger.Dispose();

@@ -102,7 +102,7 @@ namespace UnleashedEngine2D.GameScene.Scene2D.Physical2DNodes
         public override bool Enabled
         {
             get { return mEnabled; }
-            set { if (EnabledChanged != null) EnabledChanged(this, null); mEnabled = value; }
+            set { mEnabled = value; if (EnabledChanged != null) EnabledChanged(this, null); }
         }
 
         public override int UpdateOrder

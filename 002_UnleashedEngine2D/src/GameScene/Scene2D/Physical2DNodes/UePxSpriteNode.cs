@@ -268,10 +268,10 @@ namespace UnleashedEngine2D.GameScene.Scene2D.Physical2DNodes
         public override bool Enabled
         {
             get { return mEnabled; }
-            // Listeners run before the new value is stored, so they still read the old Enabled
-            // value. A null EventArgs is passed. Disabling also switches off the actor and hides
-            // the drawable.
-            set { if (EnabledChanged != null) EnabledChanged(this, null); mEnabled = value; mActor.Enabled = value; m2DObject.Visible = value; }
+            // Listeners run after the new value is stored, so they read the new Enabled value. A
+            // null EventArgs is passed. Disabling also switches off the actor and hides the
+            // drawable.
+            set { mEnabled = value; mActor.Enabled = value; m2DObject.Visible = value; if (EnabledChanged != null) EnabledChanged(this, null); }
         }
 
         public override int UpdateOrder

@@ -64,9 +64,9 @@ namespace UnleashedEngine2D.GameScene.Scene2D.Physical2DNodes
         public override bool Enabled
         {
             get { return mEnabled; }
-            // Listeners are told before the value changes, so reading Enabled inside the handler
-            // still gives the old value.
-            set { if (EnabledChanged!=null) EnabledChanged(this, null); mEnabled = value; }
+            // Listeners are told after the value changes, so reading Enabled inside the handler
+            // gives the new value.
+            set { mEnabled = value; if (EnabledChanged!=null) EnabledChanged(this, null); }
         }
 
         public override int UpdateOrder
