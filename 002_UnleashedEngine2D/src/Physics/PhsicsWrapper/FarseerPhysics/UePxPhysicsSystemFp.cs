@@ -96,7 +96,7 @@ namespace UnleashedEngine2D.Physics.PhsicsWrapper.FarseerPhysics
             World.RayCast(
                 new RayCastCallback(Callback2),
                 ConvertPixelsToMeters(source), ConvertPixelsToMeters(destination),
-                callback);
+                null);
             // The user callback runs once, with the nearest hit that Callback2 kept.
             if (callback != null && this.mRayCastNearestHit != null)
             {
